@@ -33,6 +33,50 @@ public class Game : MonoBehaviour
     // ---- start-up and login (issue 4): LogUploader, StartLog, EndLog, IsResFirstDownloaded,
     // DebugPlayerId, OnUserLogout, UpdateServerInfoAgain
 
+    public ClientLogUploader LogUploader = new ClientLogUploader();
+
+    // A player id the login request asks for on a debug server; 0 for the account's own.
+    public int DebugPlayerId;
+
+    /// <summary>
+    /// Whether update packages were downloaded once on this device (kept in PlayerPrefs); full
+    /// packages are chosen only before that.
+    /// </summary>
+    public bool IsResFirstDownloaded
+    {
+        get { return PlayerPrefs.GetInt("RES_FIRST_DOWNLOADED", 0) == 1; }
+        set { PlayerPrefs.SetInt("RES_FIRST_DOWNLOADED", value ? 1 : 0); }
+    }
+
+    // On the LAN (debug) environment the log is written; elsewhere it is off.
+    public void StartLog()
+    {
+        Debug.logger.logEnabled = true;
+    }
+
+    public void EndLog()
+    {
+        Debug.logger.logEnabled = false;
+    }
+
+    /// <summary>
+    /// The login server found the session invalid: sign out of the SDK and the game server, and
+    /// reload the login view so the player signs in again.
+    /// </summary>
+    public void OnUserLogout()
+    {
+        Singleton<SdkInterface>.Instance().Logout();
+        Singleton<SYSServerSystem>.Instance().Logout();
+        MessageHelper.Broadcast(MessageName.MN_RELOAD_LOGIN_VIEW);
+    }
+
+    // Starts Init again; the count goes up first, so the old run stops at its next check.
+    public void UpdateServerInfoAgain()
+    {
+        Singleton<GameInit>.Instance().IncreaseInitCount();
+        StartCoroutine(Singleton<GameInit>.Instance().Init());
+    }
+
     // ---- login screen (issue 5): IsInitialized, InitLuaProcess, GetCurScene, LoadScene,
     // RequestUpdateGame
 

@@ -109,7 +109,7 @@ public class GameInit : Singleton<GameInit>
 
 	IEnumerator checkLanEnv()
 	{
-		WWW www = new WWW("http://203.0.113.46/papa2/controller.php");
+		WWW www = new WWW(Singleton<GameCfgManager>.Instance().LanCheckUrl);
 		
 		yield return www;
 		

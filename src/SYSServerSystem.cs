@@ -217,9 +217,8 @@ public class SYSServerSystem : Singleton<SYSServerSystem>
                 if (int.TryParse(json["minor_force_update"].ToString(), out minor_force_update))
                 {
                     Debug.Log("ParseServerInfo minor_force_update result=" + minor_force_update.ToString());
-                    // A value of 0 sets MinorForceVersionUpdate true, and any other integer sets
-                    // it false.
-                    Singleton<GameCfgManager>.Instance().MinorForceVersionUpdate = (minor_force_update == 0);
+                    // A nonzero value forces the minor update; 0 asks for none.
+                    Singleton<GameCfgManager>.Instance().MinorForceVersionUpdate = (minor_force_update != 0);
                 }
             }
 

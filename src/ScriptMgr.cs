@@ -1,3 +1,4 @@
+using System;
 using LuaInterface;
 using UnityEngine;
 
@@ -15,7 +16,19 @@ public class ScriptMgr : Singleton<ScriptMgr>
     {
         m_lua = new LuaState();
         Script.BattleFieldExport2Lua.Reg(m_lua.L);
-        LoadLuaScript(bootScript);
+        try
+        {
+            LoadLuaScript(bootScript);
+        }
+        catch (Exception e)
+        {
+            // A boot script that is missing or fails leaves initialized false and sets the error
+            // the login view reports; AnalyzeError counts such failures.
+            Debug.LogError("boot script failed: " + e.Message);
+            Singleton<GameInit>.Instance().AnalyzeError++;
+            Singleton<GameInit>.Instance().ErrorState = CLIENT_INIT_ERROR_STATE.FailedToAnalyzeLua;
+            return;
+        }
         initialized = true;
     }
 

@@ -93,7 +93,18 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value)
         {
-            Values[key] = value.ToString();
+            SetString(key, value.ToString());
+        }
+
+        public static string GetString(string key, string defaultValue = "")
+        {
+            string value;
+            return Values.TryGetValue(key, out value) ? value : defaultValue;
+        }
+
+        public static void SetString(string key, string value)
+        {
+            Values[key] = value;
             Directory.CreateDirectory(Application.s_dataFolder);
             File.WriteAllText(FilePath, JsonSerializer.Serialize(s_values));
         }
