@@ -40,6 +40,13 @@ public enum CLIENT_INIT_ERROR_STATE
     MinorVersionOld = 1012,
     GetServerInfoSucceeded = 1013,
     FailedToWriteMatrixAdId = 1014,
+    FailedToDownloadResList = 1015,
+    FailedToDownloadRes = 1016,
+    // One failure, two names: the names start-up sets are the ones the login view answers.
+    DownloadFileFailed = FailedToDownloadRes,
+    DownloadFileValidFailed = FailedToDownloadRes,
+    LackOfSpace = NotEnoughSpace_SD,
+    FailedToAnalyzeLua = 1018,
     NotEnoughSpace_SD = 9001,
     NotEnoughSpace_Internal = 9002,
 }

@@ -110,9 +110,8 @@ public class HotBytesUpdater
     public IEnumerator DownloadHotBytesList()
     {
         IsResListFileDownloaded = false;
-        // The version string is placed straight between the base URL and the file name, so it must
-        // carry its own trailing separator for the URL to be well formed.
-        string url = _baseUrl + Singleton<GameInit>.Instance().SvnVersion + RES_LIST_FILENAME;
+        // The version folder sits between the base URL and the file name.
+        string url = _baseUrl + Singleton<GameInit>.Instance().SvnVersion + "/" + RES_LIST_FILENAME;
         Debug.Log(url);
         string resListFilePath = Path.Combine(_downloadPath, RES_LIST_FILENAME);
         using (HttpRequest request = new HttpRequest(url, HttpRequest.RequestMethod.GET, null, 10))
@@ -836,8 +835,7 @@ public class UabInfo
         {
             if (!remoteMap.ContainsKey(item.Key))
             {
-                // The local item is stored unchanged; its IOState is whatever was loaded.
-                resultUabInfo.UabsMap.Add(item.Key, item.Value); // Delete
+                resultUabInfo.UabsMap.Add(item.Key, new UabItem(item.Value.Checksum, UabIOState.Delete));
             }
             else
             {
@@ -850,8 +848,7 @@ public class UabInfo
         {
             if (!localMap.ContainsKey(item.Key) && item.Value.IOState != UabIOState.Delete)
             {
-                // Items present only on the remote side are marked Delete here.
-                resultUabInfo.UabsMap.Add(item.Key, new UabItem(item.Value.Checksum, UabIOState.Delete));
+                resultUabInfo.UabsMap.Add(item.Key, new UabItem(item.Value.Checksum, UabIOState.New));
             }
         }
 

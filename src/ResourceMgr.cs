@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using UnityEngine;
+using AssetBundles;
 
 /// <summary>
 /// Loads the client's resources. A file that an update package unpacked under the data folder
@@ -15,6 +16,22 @@ public static class ResourceMgr
     {
         string path = FindFile(name + ".txt");
         return path == null ? null : File.ReadAllText(path);
+    }
+
+    /// <summary>
+    /// Loads every bundle that uab.list (beside uabs/) lists and does not mark Delete.
+    /// </summary>
+    public static void LoadDependedBundle()
+    {
+        UabInfo uabInfo = new UabInfo(Path.GetFullPath(HotBytesUpdater.UAB_ROOT_PATH + "/../" + HotBytesUpdater.UAB_LIST_NAME));
+        uabInfo.LoadFromFile();
+        foreach (var item in uabInfo.UabsMap)
+        {
+            if (item.Value.IOState != UabIOState.Delete)
+            {
+                AssetBundleManager.LoadAssetBundle(Path.Combine(HotBytesUpdater.UAB_ROOT_PATH, item.Key));
+            }
+        }
     }
 
     static string FindFile(string relativePath)
