@@ -1,6 +1,7 @@
 // Stand-in for the channel's sign-in SDK: it keeps the settings the game hands it at init, signs in
 // with the account they name when its login view is asked for (the session is the md5 of account
 // and app key, which the channel's login server checks), and signs out.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -37,8 +38,7 @@ public static class ChannelSdk
     {
         UserId = s_settings["account"];
         UserName = s_settings["name"];
-        byte[] hash = MD5.HashData(Encoding.UTF8.GetBytes(UserId + s_settings["app_key"]));
-        Session = string.Concat(hash.Select(b => b.ToString("x2")));
+        Session = Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(UserId + s_settings["app_key"])));
         IsLoggedIn = true;
     }
 
