@@ -80,5 +80,51 @@ public class Game : MonoBehaviour
     // ---- login screen (issue 5): IsInitialized, InitLuaProcess, GetCurScene, LoadScene,
     // RequestUpdateGame
 
+    ELevel m_eCurScene = ELevel.LVL_Start;
+
+    public bool IsInitialized
+    {
+        get { return Singleton<GameInit>.Instance().State == CLIENT_INIT_STATE.CIS_Init_Finish; }
+    }
+
+    // Percent of the script system's start-up; ScriptMgr.Init runs at once.
+    public int InitLuaProcess
+    {
+        get { return Singleton<ScriptMgr>.Instance().initialized ? 100 : 0; }
+    }
+
+    public ELevel GetCurScene()
+    {
+        return m_eCurScene;
+    }
+
+    /// <summary>
+    /// Loads the level's scene; the current one again only when forced. The start scene brings
+    /// its own Game, which starts init again, so this one goes.
+    /// </summary>
+    public void LoadScene(ELevel level, bool force)
+    {
+        if (level == m_eCurScene && !force)
+        {
+            return;
+        }
+        m_eCurScene = level;
+        string name = null;
+        switch (level)
+        {
+            case ELevel.LVL_Start:
+                name = "Start";
+                Destroy(gameObject);
+                break;
+        }
+        Application.LoadLevel(name);
+    }
+
+    // Sends the player to the installation package's page (download_url of the server list).
+    public void RequestUpdateGame(int type)
+    {
+        Application.OpenURL(Singleton<GameCfgManager>.Instance().InstallationUrl);
+    }
+
     // ---- battle (issue 6): GetBattlefield, SendBattleException
 }

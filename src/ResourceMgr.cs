@@ -19,6 +19,34 @@ public static class ResourceMgr
     }
 
     /// <summary>
+    /// An instance of the UI prefab at path (see SyncLoadResource).
+    /// </summary>
+    public static GameObject LoadUIResources(string path, bool dontDestroy)
+    {
+        return SyncLoadResource(path, true, dontDestroy);
+    }
+
+    /// <summary>
+    /// The prefab at path, or an instance of it named as the prefab; with dontDestroy the instance
+    /// outlives scene loads.
+    /// </summary>
+    public static GameObject SyncLoadResource(string path, bool instantiate, bool dontDestroy)
+    {
+        GameObject prefab = Resources.Load<GameObject>(path);
+        if (prefab == null || !instantiate)
+        {
+            return prefab;
+        }
+        GameObject go = (GameObject)UnityEngine.Object.Instantiate(prefab);
+        go.name = prefab.name;
+        if (dontDestroy)
+        {
+            UnityEngine.Object.DontDestroyOnLoad(go);
+        }
+        return go;
+    }
+
+    /// <summary>
     /// Loads every bundle that uab.list (beside uabs/) lists and does not mark Delete.
     /// </summary>
     public static void LoadDependedBundle()

@@ -27,4 +27,7 @@ public class UISprite : UIBasicSprite
 
 public class UITexture : UIBasicSprite
 {
+    [field: SerializeField] public Texture mainTexture { get; set; }
+
+    [field: SerializeField] public Shader shader { get; set; }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's Application and PlayerPrefs: data paths under the folder the host named
-// (EngineLoop.Reset), the platform and network reachability of this machine, Quit, LoadLevel, and
+// (EngineLoop.Reset), the platform and network reachability of this machine, Quit, OpenURL, LoadLevel, and
 // player preferences kept in a JSON file in that folder.
 using System.Collections.Generic;
 using System.IO;
@@ -44,6 +44,12 @@ namespace UnityEngine
         public static NetworkReachability internetReachability
         {
             get { return NetworkInterface.GetIsNetworkAvailable() ? NetworkReachability.ReachableViaLocalAreaNetwork : NetworkReachability.NotReachable; }
+        }
+
+        // Nothing is opened: the host reads the address from EngineLoop.OpenedUrl.
+        public static void OpenURL(string url)
+        {
+            EngineLoop.OpenedUrl = url;
         }
 
         public static void Quit()

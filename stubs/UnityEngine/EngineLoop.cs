@@ -35,6 +35,9 @@ namespace UnityEngine
         // Set by Application.Quit.
         public static bool QuitRequested { get; internal set; }
 
+        // Set by Application.OpenURL.
+        public static string OpenedUrl { get; internal set; }
+
         // Drops every object, coroutine, invoke, resource, scene, input and the time, and puts
         // persistentDataPath, temporaryCachePath, streamingAssetsPath and PlayerPrefs under dataFolder.
         public static void Reset(string dataFolder)
@@ -56,6 +59,7 @@ namespace UnityEngine
             s_inFrame = false;
             s_frame = 0;
             QuitRequested = false;
+            OpenedUrl = null;
             Time.Reset();
             Input.Reset();
             Application.s_dataFolder = dataFolder;

@@ -1,9 +1,10 @@
 // Stand-in for Unity's Object: the name, the comparison that makes destroyed objects equal null,
-// Destroy, DontDestroyOnLoad, and Instantiate (a deep clone that copies the fields Unity would
+// Destroy, DontDestroyOnLoad, FindObjectsOfType, and Instantiate (a deep clone that copies the fields Unity would
 // serialize and points references inside the cloned hierarchy at the clones).
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -18,6 +19,20 @@ namespace UnityEngine
         public static void Destroy(Object obj)
         {
             EngineLoop.Destroy(obj);
+        }
+
+        // The components of type T on the scene's active objects.
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
+            var list = new List<T>();
+            foreach (GameObject go in EngineLoop.s_gameObjects)
+            {
+                if (go.activeInHierarchy)
+                {
+                    list.AddRange(go.m_components.OfType<T>());
+                }
+            }
+            return list.ToArray();
         }
 
         public static void DontDestroyOnLoad(Object target)

@@ -1,4 +1,4 @@
-// Stand-in for Unity's renderers, materials and meshes. Nothing is drawn: they keep their state.
+// Stand-in for Unity's renderers, materials, meshes and textures. Nothing is drawn: they keep their state.
 // Renderer.material instances the shared material on first use, as Unity does; Renderer.bounds is
 // the world box of the mesh's bounds.
 using System.Collections.Generic;
@@ -128,6 +128,22 @@ namespace UnityEngine
         }
 
         public Bounds bounds { get; set; }
+    }
+
+    public class Texture : Object
+    {
+        public int width { get; protected set; }
+
+        public int height { get; protected set; }
+    }
+
+    public sealed class Texture2D : Texture
+    {
+        public Texture2D(int width, int height)
+        {
+            this.width = width;
+            this.height = height;
+        }
     }
 
     public sealed class Shader : Object

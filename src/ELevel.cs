@@ -1,0 +1,8 @@
+/// <summary>
+/// The scenes Game.LoadScene loads.
+/// </summary>
+public enum ELevel
+{
+    LVL_Start,
+    LVL_Battle,
+}
