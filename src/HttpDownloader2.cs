@@ -32,7 +32,7 @@ public class HttpDownloader2 : IDisposable
         m_url = url;
         m_checksum = checksum;
         m_size = size;
-        DownloadFileName = Path.GetFileName(new Uri(url).AbsolutePath);
+        DownloadFileName = Path.GetFileName(url);
     }
 
     public string DownloadFileName { get; private set; }
