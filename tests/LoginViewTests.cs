@@ -1,0 +1,381 @@
+using System;
+using System.Collections;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+// The start scene and prefabs come from the player, which joins them as Unity would.
+public class LoginViewTests : IDisposable
+{
+    const string ENTRANCE = "{\"CMMServer\":{\"State\":@C},\"GameServer\":[{\"ID\":1,\"Name\":\"S1\",\"State\":@S},{\"ID\":2,\"Name\":\"S2\",\"State\":1}],\"default_server_id\":1,\"download_url\":\"http://127.0.0.1/app\"}";
+    static string m_folder = Path.Combine(Path.GetTempPath(), "login_view_tests");
+    Servers.ServerHost m_servers;
+
+    public LoginViewTests()
+    {
+        if (Directory.Exists(m_folder))
+        {
+            Directory.Delete(m_folder, true);
+        }
+        EngineLoop.Reset(Path.Combine(m_folder, "device"));
+        foreach (Type t in typeof(Game).Assembly.GetTypes())
+        {
+            if (t.BaseType != null && t.BaseType.IsGenericType && t.BaseType.GetGenericTypeDefinition() == typeof(Singleton<>))
+            {
+                t.BaseType.GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            }
+        }
+        ((IDictionary)typeof(MessageHelper).GetField("m_listeners", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        ChannelSdk.Logout();
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        Debug.logger.logEnabled = false;
+        Entrance(0, 1);
+        Write("cdn/V.txt", "1.0.100");
+        Write("cdn/100/res.list", "");
+        Write("announcement.txt", "news");
+        StartScene.Register();
+        Application.LoadLevel(StartScene.NAME);
+    }
+
+    public void Dispose()
+    {
+        m_servers?.Dispose();
+        Debug.logger.logEnabled = true;
+    }
+
+    void Write(string name, string text)
+    {
+        string path = Path.Combine(m_folder, name);
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.WriteAllText(path, text);
+    }
+
+    void Entrance(int cmm, int s1)
+    {
+        Write("entrance.json", ENTRANCE.Replace("@C", cmm.ToString()).Replace("@S", s1.ToString()));
+    }
+
+    void StartServers()
+    {
+        m_servers = new Servers.ServerHost(Path.Combine(AppContext.BaseDirectory, "Resources", "Settings.txt"), m_folder);
+        m_servers.Start();
+    }
+
+    // Frames of 1/30 s, with real time for the servers to answer, until done or the game seconds pass.
+    static bool Run(float seconds, Func<bool> done = null)
+    {
+        for (float t = 0; t < seconds && (done == null || !done()); t += 1f / 30)
+        {
+            EngineLoop.Frame();
+            Thread.Sleep(3);
+        }
+        return done == null || done();
+    }
+
+    // Frames that take no game time, until the servers answered.
+    static void Wait(Func<bool> done)
+    {
+        for (int i = 0; i < 3000 && !done(); i++)
+        {
+            EngineLoop.Frame(0);
+            Thread.Sleep(3);
+        }
+        Assert.True(done());
+    }
+
+    static GameObject Find(string path)
+    {
+        return GameObject.Find(path.Contains("_") ? path : "UI_GameInit_Prefab/" + path);
+    }
+
+    static string Text(string path)
+    {
+        return Find(path).GetComponent<UILabel>().text;
+    }
+
+    static void Click(string path)
+    {
+        UICamera.Send(Find(path), "OnClick");
+    }
+
+    static UILoginViewNew View
+    {
+        get { return UnityEngine.Object.FindObjectsOfType<UILoginViewNew>()[0]; }
+    }
+
+    static string Str(string key)
+    {
+        return View.GetLocalString(key);
+    }
+
+    static GameInit Init
+    {
+        get { return Singleton<GameInit>.Instance(); }
+    }
+
+    static bool Box(string text)
+    {
+        return Find("MsgBox") != null && Text("MsgBox/Text") == text;
+    }
+
+    // The bar gone and the control shown: the view finished init.
+    static bool Finished(string control)
+    {
+        return Find(control) != null && Find("Loading") == null;
+    }
+
+    // Through start-up to the login controls, closing the first-launch windows.
+    void Started()
+    {
+        StartServers();
+        Assert.True(Run(30, () => Finished("LoginRoot/BtnLogin")));
+        Find("UI_Announcement").SetActive(false);
+        Run(0.1f);
+        Find("UI_UserAgreements").SetActive(false);
+    }
+
+    // No servers: the first entrance failure, then this init run is stopped, before the view shows.
+    void InitStopped()
+    {
+        Wait(() => Init.ErrorState != CLIENT_INIT_ERROR_STATE.None);
+        Init.IncreaseInitCount();
+        Init.ErrorState = CLIENT_INIT_ERROR_STATE.None;
+        Run(4);
+    }
+
+    [Fact]
+    public void Start_SplashLoginScreenAndControls()
+    {
+        StartServers();
+        Run(1.9f);
+        Assert.True(GameObject.Find("SplashRoot/Splash") != null && Find("UI_GameInit_Prefab") == null);
+        Run(0.2f);
+        UISlider bar = View.m_kSliderLoading;
+        float last = 0;
+        Assert.True(Run(30, () =>
+        {
+            Assert.True(bar.value >= last);
+            last = bar.value;
+            return Finished("LoginRoot/BtnLogin");
+        }));
+        Assert.Equal(1f, bar.value);
+        Assert.Null(GameObject.Find("SplashRoot/Splash"));
+        Assert.True(Game.bHideSplash);
+        Assert.Equal("news", Text("UI_Announcement/Content"));
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<UIAnnouncement>());
+        Assert.Equal(Str("PackageVersion") + "1.0.100", Text("PkgVer"));
+        Assert.Equal(Str("Revision") + "1-100", Text("Revision"));
+        Assert.Equal("S1", Text("LoginRoot/BtnServer/Label"));
+        Assert.NotNull(Find("BtnAnnouncement"));
+        Assert.NotNull(Find("Agreement/Toggle"));
+    }
+
+    [Theory]
+    [InlineData(CLIENT_INIT_ERROR_STATE.FailedToAccessEntrance, "GetServerInfoFail", "Retry")]
+    [InlineData(CLIENT_INIT_ERROR_STATE.FailedToDownloadRes, "GetServerInfoFail", "Retry")]
+    [InlineData(CLIENT_INIT_ERROR_STATE.VersionOld, "VersionOld", "ConfirmUpgrade")]
+    [InlineData(CLIENT_INIT_ERROR_STATE.FailedToAnalyzeLua, "InitSystemFail", "Confirm")]
+    [InlineData(CLIENT_INIT_ERROR_STATE.LackOfSpace, "LackOfSpace", "Confirm")]
+    public void ErrorBox_ShowsAndItsButtonAnswers(CLIENT_INIT_ERROR_STATE error, string text, string button)
+    {
+        Wait(() => Init.ErrorState != CLIENT_INIT_ERROR_STATE.None);
+        Init.ErrorState = error;
+        Singleton<GameCfgManager>.Instance().InstallationUrl = "http://127.0.0.1/app";
+        int count = Init.GetCurInitCount();
+        Run(2.5f);
+        Assert.Equal(string.Format(Str(text), text == "GetServerInfoFail" ? (int)error : 0), Text("MsgBox/Text"));
+        Assert.Equal(Str(button), Text("MsgBox/BtnConfirm/Label"));
+        Assert.Equal(error == CLIENT_INIT_ERROR_STATE.VersionOld, Find("MsgBox/UpgradeReward") != null);
+        Click("MsgBox/BtnConfirm");
+        Assert.Equal(error == CLIENT_INIT_ERROR_STATE.FailedToAnalyzeLua, EngineLoop.QuitRequested);
+        Assert.Equal(button == "ConfirmUpgrade" ? "http://127.0.0.1/app" : null, EngineLoop.OpenedUrl);
+        if (button == "Retry")
+        {
+            Assert.Equal(CLIENT_INIT_ERROR_STATE.None, Init.ErrorState);
+            Assert.Null(Find("MsgBox"));
+            Assert.Equal(count + 1, Init.GetCurInitCount());
+        }
+    }
+
+    [Theory]
+    [InlineData(3145728, "3.0M")]
+    [InlineData(512000, "500.0K")]
+    [InlineData(1048576, "1,024.0K")]
+    public void DownloadConfirm_ShowsSizeAndLetsDownloadGoOn(long bytes, string size)
+    {
+        InitStopped();
+        FieldInfo field = typeof(GameInit).GetField("_downloadDesc", BindingFlags.NonPublic | BindingFlags.Instance);
+        field.SetValue(Init, new DownloadDesc { TotalDownloadableCount = 1, TotalDownloadableSize = bytes });
+        Init.IsAskingToConfirmDownload = true;
+        Run(0.1f);
+        Assert.Equal(string.Format(Str("NeedUpdateUab"), size), Text("MsgBox/Text"));
+        Click("MsgBox/BtnConfirm");
+        Assert.False(Init.IsAskingToConfirmDownload);
+        Assert.Null(Find("MsgBox"));
+    }
+
+    [Theory]
+    [InlineData(CLIENT_INIT_STATE.CheckVersion, null, 0.20f, "CheckVersion")]
+    [InlineData(CLIENT_INIT_STATE.DownloadUabList, null, 0.25f, "DownloadUabList")]
+    [InlineData(CLIENT_INIT_STATE.CheckVersion, CLIENT_INIT_STATE.GetAnnouncement, 0.20f, "GetAnnouncement")]
+    [InlineData(CLIENT_INIT_STATE.InitSystem, null, 0.70f, "InitSystem")]
+    public void ProgressBar_EasesToEachStateTargetAndHolds(CLIENT_INIT_STATE state, CLIENT_INIT_STATE? then, float target, string label)
+    {
+        InitStopped();
+        UISlider bar = Find("Loading").GetComponent<UISlider>();
+        Assert.Equal(0.10f, bar.value, 4);
+        Init.State = state;
+        var steps = new System.Collections.Generic.List<float>();
+        for (float last = bar.value; Run(1f / 30) && bar.value > last; last = bar.value)
+        {
+            steps.Add((float)Math.Round((bar.value - last) * 3000, 1));
+        }
+        Init.State = then ?? state;
+        Run(3);
+        Assert.Equal(target, bar.value, 4);
+        Assert.Equal(Str(label), Text("InitInfo"));
+        // 25 points a second, 10 within ten of the target and 5 within five.
+        Assert.Equal(25f, steps[0]);
+        Assert.Contains(10f, steps);
+        Assert.Contains(5f, steps);
+    }
+
+    [Theory]
+    [InlineData(false, 1, false, "NeedUserAgreement")]
+    [InlineData(true, 2, false, "ServerMantainance")]
+    [InlineData(true, 2, true, null)]
+    [InlineData(true, 1, false, null)]
+    public void Login_NeedsAgreementAndAnOpenServerUnlessOnLan(bool ticked, int state, bool lan, string box)
+    {
+        Entrance(0, state);
+        Started();
+        if (!ticked)
+        {
+            Click("Agreement/Toggle");
+            Assert.All(Find("LoginRoot/BtnLogin").GetComponentsInChildren<UIWidget>(), w => Assert.True(w.Greyed));
+        }
+        Singleton<SYSServerSystem>.Instance().BeConnectLan = lan;
+        Click("LoginRoot/BtnLogin");
+        Assert.Equal(box == null ? null : Str(box), Find("MsgBox") == null ? null : Text("MsgBox/Text"));
+        Assert.Equal(box == null, !Find("LoginRoot/BtnLogin").GetComponent<BoxCollider>().enabled);
+    }
+
+    [Fact]
+    public void Login_LocksButtonTwoSecondsAndWaitsForTheGameServer()
+    {
+        Started();
+        int notified = 0;
+        MessageHelper.AddListener(MessageName.MN_NOTIFY_UPDATE_UAB, () => notified++);
+        Singleton<SdkInterface>.Instance().ShowLoginView();
+        Click("LoginRoot/BtnLogin");
+        BoxCollider lockable = Find("LoginRoot/BtnLogin").GetComponent<BoxCollider>();
+        Assert.False(lockable.enabled);
+        Wait(() => notified > 0);
+        Run(6);
+        Assert.True(lockable.enabled);
+        Assert.Null(Find("MsgBox"));
+        Assert.Null(Find("FxCircle"));
+        // A server the login server does not know: no answer comes from the game server.
+        Singleton<SYSServerSystem>.Instance().SelectServerID = 99;
+        Click("LoginRoot/BtnLogin");
+        Run(0.5f);
+        Assert.NotNull(Find("FxCircle"));
+        Run(5);
+        Assert.Null(Find("FxCircle"));
+        Assert.True(Box(Str("ConnectServerFail")));
+    }
+
+    [Theory]
+    [InlineData(7, true)]
+    [InlineData(3, false)]
+    public void LoginFailure_OnlySevenShowsItsBox(int state, bool shown)
+    {
+        Started();
+        MessageHelper.Broadcast(MessageName.MN_NOTIFY_LOGIN_FAIL, state);
+        Assert.Equal(shown, Box(Str("LoginFailManyAccount")));
+    }
+
+    [Fact]
+    public void ServerList_OpensAndAPickUpdatesTheServerLabel()
+    {
+        Started();
+        Click("LoginRoot/BtnServer");
+        Assert.Equal("S2", Text("UI_Select_Server/Grid/Server2/Label"));
+        Click("UI_Select_Server/Grid/Server2");
+        Assert.Null(Find("UI_Select_Server"));
+        Assert.Equal("S2", Text("LoginRoot/BtnServer/Label"));
+        Assert.Equal(2, Singleton<SYSServerSystem>.Instance().SelectServerID);
+        Click("LoginRoot/BtnServer");
+        Assert.NotNull(Find("UI_Select_Server"));
+    }
+
+    [Theory]
+    [InlineData("YingyongbaoRoot/BtnQQ")]
+    [InlineData("YingyongbaoRoot/BtnWeChat")]
+    public void ChannelLogin_ShowsLoginAndLogOffHidesIt(string button)
+    {
+        StartServers();
+        Run(1);
+        Singleton<SdkInterface>.Instance().Data.ChannelType = DebugType.LogSdkExtension.SdkSource.FL_Yingyongbao;
+        Assert.True(Run(30, () => Finished("BtnLogoff")));
+        EngineLoop.KeyUp(KeyCode.Escape);
+        Run(0.1f);
+        Assert.True(Find("YingyongbaoRoot") != null && Find("LoginRoot") == null);
+        Click(button);
+        Run(0.1f);
+        Assert.True(Find("YingyongbaoRoot") == null && Find("LoginRoot") != null);
+        Assert.NotNull(Find("UI_UserAgreements"));
+        Click("BtnLogoff");
+        Run(0.1f);
+        Assert.True(Find("YingyongbaoRoot") != null && Find("LoginRoot") == null);
+    }
+
+    [Fact]
+    public void Escape_ClosesAnnouncementThenServerListThenAgreementThenAsksLua()
+    {
+        string boot = Path.Combine(HotBytesUpdater.UAB_ROOT_PATH, "Lua/bootstrap_game.lua.txt");
+        Directory.CreateDirectory(Path.GetDirectoryName(boot));
+        File.WriteAllText(boot, "quits = 0 function confirm_quit() quits = quits + 1 end function quit_count() return quits end");
+        try
+        {
+            Started();
+            Click("BtnAnnouncement");
+            Click("LoginRoot/BtnServer");
+            Click("Agreement/BtnAgreement");
+            foreach (string window in new[] { "UI_Announcement", "UI_Select_Server", "UI_UserAgreements" })
+            {
+                Assert.NotNull(Find(window));
+                EngineLoop.KeyUp(KeyCode.Escape);
+                Run(0.1f);
+                Assert.Null(Find(window));
+            }
+            EngineLoop.KeyUp(KeyCode.Escape);
+            Run(0.1f);
+            Assert.Equal(1L, Convert.ToInt64(Singleton<ScriptMgr>.Instance().CallLua("quit_count")[0]));
+        }
+        finally
+        {
+            File.Delete(boot);
+        }
+    }
+
+    [Fact]
+    public void CmmPolling_OpenGatewayShowsCmmOpenWhoseConfirmReloadsTheStart()
+    {
+        Entrance(2, 1);
+        Started();
+        Run(10);
+        Assert.Null(Find("MsgBox"));
+        Entrance(0, 1);
+        Assert.True(Run(11, () => Box(Str("CmmOpen"))));
+        Game old = Game.Instance();
+        Click("MsgBox/BtnConfirm");
+        Run(0.1f);
+        Assert.True(old == null && Game.Instance() != null);
+        Assert.NotNull(GameObject.Find("SplashRoot/Splash"));
+        Assert.Null(Find("UI_GameInit_Prefab"));
+    }
+}
