@@ -78,14 +78,19 @@ public class StartupConfigTests : IDisposable
         Assert.All(steps, s => Assert.Matches(@"^\d+\|1\|\|\d+\.\d\d$", Logs(s)[0]));
     }
 
-    [Fact]
-    public void EntranceFailure_WaitsUntilCleared_AndInitAgainStopsTheOldRun()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void EntranceFailure_WaitsUntilCleared_AndInitAgainStopsTheOldRun(bool initAgain)
     {
         new GameObject("Game").AddComponent<Game>();
         Assert.True(RunUntil(() => Init.ErrorState == CLIENT_INIT_ERROR_STATE.FailedToAccessEntrance));
         StartServers();
         Init.ErrorState = CLIENT_INIT_ERROR_STATE.None;
-        Game.Instance().UpdateServerInfoAgain();
+        if (initAgain)
+        {
+            Game.Instance().UpdateServerInfoAgain();
+        }
         Assert.True(RunUntil(() => Logs(EClientDetailLogType.InitSystem).Length > 0));
         Assert.Equal(CLIENT_INIT_STATE.CIS_Init_Finish, Init.State);
         Assert.Single(Logs(EClientDetailLogType.CheckVersion));
