@@ -9,7 +9,7 @@ using Debug = UnityEngine.Debug;
 /// <summary>
 /// Runs the client as Unity would: loads the start scene, plays 30 frames a second in real time
 /// and between frames takes the typed commands: click &lt;object path&gt;, key &lt;KeyCode&gt;,
-/// wait &lt;seconds&gt;, show, quit. Usage: Player [data folder] [-v (engine log on)].
+/// wait &lt;seconds&gt;, show, quit. Usage: Player [data folder, default <temp>/player-data] [-v (engine log on)].
 /// </summary>
 public static class Program
 {
@@ -17,7 +17,7 @@ public static class Program
 
     public static int Main(string[] args)
     {
-        string folder = Array.Find(args, a => !a.StartsWith("-")) ?? "player-data";
+        string folder = Array.Find(args, a => !a.StartsWith("-")) ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "player-data");
         Debug.logger.logEnabled = Array.IndexOf(args, "-v") >= 0;
         EngineLoop.Reset(System.IO.Path.GetFullPath(folder));
         StartScene.Register();

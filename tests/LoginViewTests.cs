@@ -13,6 +13,7 @@ public class LoginViewTests : IDisposable
     const string ENTRANCE = "{\"CMMServer\":{\"State\":@C},\"GameServer\":[{\"ID\":1,\"Name\":\"S1\",\"State\":@S},{\"ID\":2,\"Name\":\"S2\",\"State\":1}],\"default_server_id\":1,\"download_url\":\"http://127.0.0.1/app\"}";
     static string m_folder = Path.Combine(Path.GetTempPath(), "login_view_tests");
     Servers.ServerHost m_servers;
+    string m_settings;
 
     public LoginViewTests()
     {
@@ -32,6 +33,10 @@ public class LoginViewTests : IDisposable
         ChannelSdk.Logout();
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         Debug.logger.logEnabled = false;
+        // Ports of their own (the updated settings file wins), away from the other start-up tests' servers.
+        m_settings = Path.Combine(HotBytesUpdater.UAB_ROOT_PATH, "Settings.txt");
+        Directory.CreateDirectory(HotBytesUpdater.UAB_ROOT_PATH);
+        File.WriteAllText(m_settings, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources/Settings.txt")).Replace(":1860", ":1870").Replace("=1860", "=1870"));
         Entrance(0, 1);
         Write("cdn/V.txt", "1.0.100");
         Write("cdn/100/res.list", "");
@@ -43,24 +48,21 @@ public class LoginViewTests : IDisposable
     public void Dispose()
     {
         m_servers?.Dispose();
+        File.Delete(m_settings);
         Debug.logger.logEnabled = true;
     }
 
     void Write(string name, string text)
     {
-        string path = Path.Combine(m_folder, name);
-        Directory.CreateDirectory(Path.GetDirectoryName(path));
-        File.WriteAllText(path, text);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(m_folder, name)));
+        File.WriteAllText(Path.Combine(m_folder, name), text);
     }
 
-    void Entrance(int cmm, int s1)
-    {
-        Write("entrance.json", ENTRANCE.Replace("@C", cmm.ToString()).Replace("@S", s1.ToString()));
-    }
+    void Entrance(int cmm, int s1) => Write("entrance.json", ENTRANCE.Replace("@C", cmm.ToString()).Replace("@S", s1.ToString()));
 
     void StartServers()
     {
-        m_servers = new Servers.ServerHost(Path.Combine(AppContext.BaseDirectory, "Resources", "Settings.txt"), m_folder);
+        m_servers = new Servers.ServerHost(m_settings, m_folder);
         m_servers.Start();
     }
 
@@ -86,46 +88,22 @@ public class LoginViewTests : IDisposable
         Assert.True(done());
     }
 
-    static GameObject Find(string path)
-    {
-        return GameObject.Find(path.Contains("_") ? path : "UI_GameInit_Prefab/" + path);
-    }
+    static GameObject Find(string path) => GameObject.Find(path.Contains("_") ? path : "UI_GameInit_Prefab/" + path);
 
-    static string Text(string path)
-    {
-        return Find(path).GetComponent<UILabel>().text;
-    }
+    static string Text(string path) => Find(path).GetComponent<UILabel>().text;
 
-    static void Click(string path)
-    {
-        UICamera.Send(Find(path), "OnClick");
-    }
+    static void Click(string path) => UICamera.Send(Find(path), "OnClick");
 
-    static UILoginViewNew View
-    {
-        get { return UnityEngine.Object.FindObjectsOfType<UILoginViewNew>()[0]; }
-    }
+    static UILoginViewNew View => UnityEngine.Object.FindObjectsOfType<UILoginViewNew>()[0];
 
-    static string Str(string key)
-    {
-        return View.GetLocalString(key);
-    }
+    static string Str(string key) => View.GetLocalString(key);
 
-    static GameInit Init
-    {
-        get { return Singleton<GameInit>.Instance(); }
-    }
+    static GameInit Init => Singleton<GameInit>.Instance();
 
-    static bool Box(string text)
-    {
-        return Find("MsgBox") != null && Text("MsgBox/Text") == text;
-    }
+    static bool Box(string text) => Find("MsgBox") != null && Text("MsgBox/Text") == text;
 
     // The bar gone and the control shown: the view finished init.
-    static bool Finished(string control)
-    {
-        return Find(control) != null && Find("Loading") == null;
-    }
+    static bool Finished(string control) => Find(control) != null && Find("Loading") == null;
 
     // Through start-up to the login controls, closing the first-launch windows.
     void Started()
@@ -169,8 +147,7 @@ public class LoginViewTests : IDisposable
         Assert.Equal(Str("PackageVersion") + "1.0.100", Text("PkgVer"));
         Assert.Equal(Str("Revision") + "1-100", Text("Revision"));
         Assert.Equal("S1", Text("LoginRoot/BtnServer/Label"));
-        Assert.NotNull(Find("BtnAnnouncement"));
-        Assert.NotNull(Find("Agreement/Toggle"));
+        Assert.All(new[] { "BtnAnnouncement", "Agreement/Toggle" }, p => Assert.NotNull(Find(p)));
     }
 
     [Theory]
@@ -207,8 +184,7 @@ public class LoginViewTests : IDisposable
     public void DownloadConfirm_ShowsSizeAndLetsDownloadGoOn(long bytes, string size)
     {
         InitStopped();
-        FieldInfo field = typeof(GameInit).GetField("_downloadDesc", BindingFlags.NonPublic | BindingFlags.Instance);
-        field.SetValue(Init, new DownloadDesc { TotalDownloadableCount = 1, TotalDownloadableSize = bytes });
+        typeof(GameInit).GetField("_downloadDesc", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Init, new DownloadDesc { TotalDownloadableCount = 1, TotalDownloadableSize = bytes });
         Init.IsAskingToConfirmDownload = true;
         Run(0.1f);
         Assert.Equal(string.Format(Str("NeedUpdateUab"), size), Text("MsgBox/Text"));
@@ -286,16 +262,12 @@ public class LoginViewTests : IDisposable
         Run(5);
         Assert.Null(Find("FxCircle"));
         Assert.True(Box(Str("ConnectServerFail")));
-    }
-
-    [Theory]
-    [InlineData(7, true)]
-    [InlineData(3, false)]
-    public void LoginFailure_OnlySevenShowsItsBox(int state, bool shown)
-    {
-        Started();
-        MessageHelper.Broadcast(MessageName.MN_NOTIFY_LOGIN_FAIL, state);
-        Assert.Equal(shown, Box(Str("LoginFailManyAccount")));
+        // Of the login failures only 7 has its box.
+        Click("MsgBox/BtnConfirm");
+        MessageHelper.Broadcast(MessageName.MN_NOTIFY_LOGIN_FAIL, 3);
+        Assert.Null(Find("MsgBox"));
+        MessageHelper.Broadcast(MessageName.MN_NOTIFY_LOGIN_FAIL, 7);
+        Assert.True(Box(Str("LoginFailManyAccount")));
     }
 
     [Fact]
