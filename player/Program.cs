@@ -53,7 +53,10 @@ public static class Program
                         {
                             Console.WriteLine("no active object " + arg);
                         }
-                        UICamera.Send(go, "OnClick");
+                        else
+                        {
+                            UICamera.Send(go, "OnClick");
+                        }
                         break;
                     case "key":
                         KeyCode key;
@@ -66,7 +69,7 @@ public static class Program
                         busyUntil = clock.Elapsed.TotalSeconds + double.Parse(arg, CultureInfo.InvariantCulture);
                         break;
                     case "show":
-                        Console.Write(Screen.Describe());
+                        Console.Write(ScreenText.Describe());
                         break;
                     case "quit":
                         return 0;

@@ -5,7 +5,7 @@ using UnityEngine;
 /// What the screen shows: each active widget by its object path, with the label's text, the
 /// texture's name, the slider's value and the toggle's state.
 /// </summary>
-public static class Screen
+public static class ScreenText
 {
     public static string Describe()
     {

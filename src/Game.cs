@@ -99,8 +99,7 @@ public class Game : MonoBehaviour
     }
 
     /// <summary>
-    /// Loads the level's scene; the current one again only when forced. The start scene brings
-    /// its own Game, which starts init again, so this one goes.
+    /// Loads the level's scene; the current one again only when forced.
     /// </summary>
     public void LoadScene(ELevel level, bool force)
     {
@@ -109,12 +108,16 @@ public class Game : MonoBehaviour
             return;
         }
         m_eCurScene = level;
+        if (level == ELevel.LVL_Start)
+        {
+            // The start scene brings its own Game, whose start runs init again.
+            Destroy(gameObject);
+        }
         string name = null;
         switch (level)
         {
             case ELevel.LVL_Start:
                 name = "Start";
-                Destroy(gameObject);
                 break;
         }
         Application.LoadLevel(name);

@@ -237,6 +237,8 @@ public class LoginViewTests : IDisposable
         Click("LoginRoot/BtnLogin");
         Assert.Equal(box == null ? null : Str(box), Find("MsgBox") == null ? null : Text("MsgBox/Text"));
         Assert.Equal(box == null, !Find("LoginRoot/BtnLogin").GetComponent<BoxCollider>().enabled);
+        Run(0.1f);
+        Assert.Equal(lan, Find("UI_Command_Prefab") != null);
     }
 
     [Fact]

@@ -132,17 +132,13 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        public int width { get; protected set; }
-
-        public int height { get; protected set; }
     }
 
+    // Nothing is drawn, so the size is not kept.
     public sealed class Texture2D : Texture
     {
         public Texture2D(int width, int height)
         {
-            this.width = width;
-            this.height = height;
         }
     }
 
