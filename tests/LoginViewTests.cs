@@ -10,7 +10,7 @@ using Xunit;
 // The start scene and prefabs come from the player, which joins them as Unity would.
 public class LoginViewTests : IDisposable
 {
-    const string ENTRANCE = "{\"CMMServer\":{\"State\":@C},\"GameServer\":[{\"ID\":1,\"Name\":\"S1\",\"State\":@S},{\"ID\":2,\"Name\":\"S2\",\"State\":1}],\"default_server_id\":1,\"download_url\":\"http://127.0.0.1/app\"}";
+    const string ENTRANCE = "{\"CMMServer\":{\"State\":@C},\"GameServer\":[{\"ID\":1,\"Name\":\"S1\",\"State\":@S},{\"ID\":2,\"Name\":\"S2\",\"State\":1}],\"default_server_id\":1}";
     static string m_folder = Path.Combine(Path.GetTempPath(), "login_view_tests");
     Servers.ServerHost m_servers;
     string m_settings;
