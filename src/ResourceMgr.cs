@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using UnityEngine;
+using AssetBundles;
 
 /// <summary>
 /// Loads the client's resources. A file that an update package unpacked under the data folder
@@ -15,6 +16,50 @@ public static class ResourceMgr
     {
         string path = FindFile(name + ".txt");
         return path == null ? null : File.ReadAllText(path);
+    }
+
+    /// <summary>
+    /// An instance of the UI prefab at path (see SyncLoadResource).
+    /// </summary>
+    public static GameObject LoadUIResources(string path, bool dontDestroy)
+    {
+        return SyncLoadResource(path, true, dontDestroy);
+    }
+
+    /// <summary>
+    /// The prefab at path, or an instance of it named as the prefab; with dontDestroy the instance
+    /// outlives scene loads.
+    /// </summary>
+    public static GameObject SyncLoadResource(string path, bool instantiate, bool dontDestroy)
+    {
+        GameObject prefab = Resources.Load<GameObject>(path);
+        if (prefab == null || !instantiate)
+        {
+            return prefab;
+        }
+        GameObject go = (GameObject)UnityEngine.Object.Instantiate(prefab);
+        go.name = prefab.name;
+        if (dontDestroy)
+        {
+            UnityEngine.Object.DontDestroyOnLoad(go);
+        }
+        return go;
+    }
+
+    /// <summary>
+    /// Loads every bundle that uab.list (beside uabs/) lists and does not mark Delete.
+    /// </summary>
+    public static void LoadDependedBundle()
+    {
+        UabInfo uabInfo = new UabInfo(Path.GetFullPath(HotBytesUpdater.UAB_ROOT_PATH + "/../" + HotBytesUpdater.UAB_LIST_NAME));
+        uabInfo.LoadFromFile();
+        foreach (var item in uabInfo.UabsMap)
+        {
+            if (item.Value.IOState != UabIOState.Delete)
+            {
+                AssetBundleManager.LoadAssetBundle(Path.Combine(HotBytesUpdater.UAB_ROOT_PATH, item.Key));
+            }
+        }
     }
 
     static string FindFile(string relativePath)
