@@ -97,8 +97,7 @@ public class CP_UniqueResourceLoader : MonoBehaviour
 		if(go != null)
 		{
 			go.transform.parent = mUnique.parent;
-			// localPosition is assigned as a world position here.
-			go.transform.position = mUnique.localPosition;
+			go.transform.localPosition = mUnique.localPosition;
 			go.transform.localScale = mUnique.localScale;
 		}
 	}

@@ -17,6 +17,11 @@ public static class ResourceMgr
         return path == null ? null : File.ReadAllText(path);
     }
 
+    public static AudioClip LoadAudioClip(string name)
+    {
+        return Resources.Load<AudioClip>(name);
+    }
+
     static string FindFile(string relativePath)
     {
         string updated = Path.Combine(HotBytesUpdater.UAB_ROOT_PATH, relativePath);

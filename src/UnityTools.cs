@@ -6,4 +6,20 @@ using UnityEngine;
 /// </summary>
 public static class UnityTools
 {
+    // The distinct shared materials of the renderers, in the order first met.
+    public static Material[] FindAllSharedMaterials(Renderer[] renderers)
+    {
+        List<Material> mats = new List<Material>();
+        foreach (Renderer r in renderers)
+        {
+            foreach (Material m in r.sharedMaterials)
+            {
+                if (m != null && !mats.Contains(m))
+                {
+                    mats.Add(m);
+                }
+            }
+        }
+        return mats.ToArray();
+    }
 }

@@ -128,6 +128,8 @@ namespace UnityEngine
         }
 
         public Bounds bounds { get; set; }
+
+        public int[] triangles { get; set; } = new int[0];
     }
 
     public sealed class Shader : Object

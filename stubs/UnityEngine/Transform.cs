@@ -120,7 +120,7 @@ namespace UnityEngine
             rotation = q * rotation;
         }
 
-        internal Vector3 TransformPoint(Vector3 p)
+        public Vector3 TransformPoint(Vector3 p)
         {
             Vector3 w = m_localRotation * Vector3.Scale(m_localScale, p) + m_localPosition;
             return m_parent == null ? w : m_parent.TransformPoint(w);
