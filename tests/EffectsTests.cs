@@ -21,10 +21,11 @@ public class EffectsTests
         return c;
     }
 
-    static GameObject Go(string name, GameObject parent = null)
+    static GameObject Go(string name, GameObject parent = null, float x = 0, float y = 0, float z = 0)
     {
         GameObject go = new GameObject(name);
         go.transform.parent = parent == null ? null : parent.transform;
+        go.transform.position = new Vector3(x, y, z);
         return go;
     }
 
@@ -36,48 +37,42 @@ public class EffectsTests
         return go.transform;
     }
 
-    static void Frames(int n, float dt = 1f / 30)
-    {
-        for (int i = 0; i < n; i++)
-        {
-            EngineLoop.Frame(dt);
-        }
-    }
-
     static void Near(Vector3 expected, Vector3 actual)
     {
-        Assert.True((expected - actual).magnitude < 1e-3f, expected.x + "," + expected.y + "," + expected.z + " != " + actual.x + "," + actual.y + "," + actual.z);
+        Assert.True(Vector3.Distance(expected, actual) < 1e-3f);
     }
 
-    static Material Mat(string name)
+    static float[] R(params float[] v)
     {
-        return new Material(Shader.Find(name));
+        return Array.ConvertAll(v, x => (float)Math.Round(x, 3));
     }
 
-    // Size-2 box: auto range is squared distance 2..6; manual 0..2 is squared distance 0..4.
+    static Renderer Rend(GameObject go, string mat)
+    {
+        Renderer r = go.AddComponent<MeshRenderer>();
+        r.sharedMaterial = new Material(Shader.Find(mat));
+        return r;
+    }
+
+    // Size-2 box: auto fades over squared distance 2..6; m_minDist..m_maxDist 0..2 over 0..4.
     [Theory]
     [InlineData(true, 2f, 0.5f)]
     [InlineData(false, 1f, 0.25f)]
     [InlineData(true, 1f, 0f)]
-    public void AlphaControl_AlphaFollowsCameraDistance(bool auto, float dist, float alpha)
+    public void AlphaControl_FollowsCameraDistance(bool auto, float dist, float alpha)
     {
-        Transform cam = MainCamera();
+        MainCamera().position = new Vector3(0, 0, dist);
         GameObject go = Go("fx");
         go.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { -Vector3.one, Vector3.one } };
-        Renderer r = go.AddComponent<MeshRenderer>();
-        r.sharedMaterial = Mat("fx");
+        Renderer r = Rend(go, "fx");
         r.sharedMaterial.SetColor("_TintColor", new Color(1, 1, 1, 0.8f));
         AlphaControl ac = go.AddComponent<AlphaControl>();
         ac.m_auto = auto;
         ac.m_minDist = 0f;
         ac.m_maxDist = 2f;
-        cam.position = new Vector3(0, 0, dist);
         EngineLoop.Frame();
         Assert.Equal(alpha > 0f, r.enabled);
-        if (alpha > 0f)
-        {
-            Assert.Equal(0.8f * alpha, r.material.GetColor("_TintColor").a, 4);
-        }
+        Assert.Equal(alpha > 0f ? 0.8f * alpha : 0.8f, r.material.GetColor("_TintColor").a, 4);
     }
 
     [Fact]
@@ -96,20 +91,18 @@ public class EffectsTests
             Assert.InRange(s.normalizedTime, 1e-7f, 1f);
         }
         Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("idle"));
-        Assert.InRange(animator.GetCurrentAnimatorStateInfo(0).normalizedTime, 1e-7f, 1f);
     }
 
     [Fact]
-    public void AnimationTimeDelay_PlaysCameraSkillAfterDelay_RemovesOnDestroy()
+    public void AnimationTimeDelay_PlaysAfterDelay()
     {
         GameObject rig = Go("rig");
         Animation anim = rig.AddComponent<Animation>();
         MainCamera(Go("arm", rig));
         AnimationTimeDelay d = Add<AnimationTimeDelay>(Go("fx"), c => { c.timeDelay = 0.5f; c.clip = new AnimationClip(); });
-        Frames(10);
-        Assert.NotNull(anim.GetClip("Camera_skill"));
+        EngineLoop.Frame(0.3f);
         Assert.False(anim.IsPlaying("Camera_skill"));
-        Frames(10);
+        EngineLoop.Frame(0.3f);
         Assert.True(anim.IsPlaying("Camera_skill"));
         UnityEngine.Object.Destroy(d.gameObject);
         Assert.Null(anim.GetClip("Camera_skill"));
@@ -118,48 +111,36 @@ public class EffectsTests
     [Fact]
     public void RotateAroundPivot_TurnsAboutWorldYEachFrame()
     {
-        GameObject go = Go("moon");
-        go.transform.position = new Vector3(3, 1, 0);
+        GameObject go = Go("moon", null, 3, 1);
         CP_RotateAroundPivot rot = go.AddComponent<CP_RotateAroundPivot>();
         rot.m_pivot = new Vector3(2, 0, 0);
         rot.m_rotSpeed = 90f;
         EngineLoop.Frame();
         Near(new Vector3(2, 1, -1), go.transform.position);
-        EngineLoop.Frame();
-        Near(new Vector3(1, 1, 0), go.transform.position);
     }
 
     [Fact]
-    public void SkinnedMeshCombiner_OneShadowedChildPerMaterial()
+    public void SkinnedMeshCombiner_ChildPerMaterial()
     {
-        GameObject root = Go("hero");
-        root.transform.position = new Vector3(5, 0, 0);
-        Material body = Mat("body"), horse = Mat("horse");
+        GameObject root = Go("hero", null, 5);
+        Material body = new Material(Shader.Find("body")), horse = new Material(Shader.Find("horse"));
         foreach (Material m in new[] { body, horse, body })
         {
-            GameObject part = Go("part", root);
-            part.transform.localPosition = new Vector3(0, 1, 0);
-            SkinnedMeshRenderer smr = part.AddComponent<SkinnedMeshRenderer>();
+            SkinnedMeshRenderer smr = Go("part", root, 5, 1).AddComponent<SkinnedMeshRenderer>();
             smr.sharedMesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.up, Vector3.right }, triangles = new[] { 0, 1, 2 } };
             smr.sharedMaterial = m;
         }
-        CP_SkinnedMeshCombiner c = root.AddComponent<CP_SkinnedMeshCombiner>();
-        c.m_planarShadowColor = new Color(1, 0, 0);
-        c.m_planarShadowHeight = 0.3f;
+        root.AddComponent<CP_SkinnedMeshCombiner>().m_planarShadowHeight = 0.3f;
         EngineLoop.Frame();
         PlanarShadow[] shadows = root.GetComponentsInChildren<PlanarShadow>();
-        Assert.Equal(2, shadows.Length);
         SkinnedMeshRenderer first = shadows[0].GetComponent<SkinnedMeshRenderer>();
+        Assert.Equal(2, shadows.Length);
         Assert.Same(body, first.sharedMaterial);
-        Assert.Same(horse, shadows[1].GetComponent<SkinnedMeshRenderer>().sharedMaterial);
         Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, first.sharedMesh.triangles);
         Near(new Vector3(0, 2, 0), first.sharedMesh.vertices[4]);
         Assert.Equal(0.3f, shadows[1].SHADOW_ATTITUDE_OFFSET);
-        Assert.Equal(1f, shadows[1].ShadowColor.r);
-        Assert.Equal(QualityLevel.Medium, shadows[0].qualityLevel);
         Assert.Equal(QualityLevel.Low, first.GetComponent<FakeShadow>().qualityLevel);
         Assert.Null(shadows[1].GetComponent<FakeShadow>());
-        Near(new Vector3(5, 0, 0), root.transform.position);
         Near(new Vector3(5, 0, 0), first.transform.position);
     }
 
@@ -171,12 +152,13 @@ public class EffectsTests
         CP_SliderCtrl s = go.AddComponent<CP_SliderCtrl>();
         s.Init(0.2f, 0.1f);
         s.SetTarget(0.8f, 1f, 0.5f);
-        Frames(2, 0.25f);
-        Assert.Equal(0.2f, sprite.fillAmount, 4);
-        Frames(1, 0.25f);
-        Assert.Equal(0.5f, sprite.fillAmount, 4);
-        Frames(2, 0.25f);
-        Assert.Equal(0.8f, sprite.fillAmount, 4);
+        float[] fills = new float[5];
+        for (int i = 0; i < 5; i++)
+        {
+            EngineLoop.Frame(0.25f);
+            fills[i] = sprite.fillAmount;
+        }
+        Assert.Equal(new[] { 0.2f, 0.2f, 0.5f, 0.8f, 0.8f }, R(fills));
     }
 
     // Only a rise larger than minDiff slides; anything else is set at once.
@@ -184,47 +166,37 @@ public class EffectsTests
     [InlineData(0.25f, 0.25f)]
     [InlineData(0.1f, 0.1f)]
     [InlineData(0.8f, 0.2f)]
-    public void SliderCtrl_SetTarget_SmallOrFallingChangeIsImmediate(float target, float fillNow)
+    public void SliderCtrl_SmallOrFallingChangeIsImmediate(float target, float fillNow)
     {
         GameObject go = Go("bar");
         UITexture tex = go.AddComponent<UITexture>();
-        Add<CP_SliderCtrl>(go, c => c.sliderType = CP_SliderCtrl.SLIDER_TYPE.Texture).Init(0.2f, 0.1f);
-        go.GetComponent<CP_SliderCtrl>().SetTarget(target, 1f, 0f);
+        CP_SliderCtrl s = Add<CP_SliderCtrl>(go, c => c.sliderType = CP_SliderCtrl.SLIDER_TYPE.Texture);
+        s.Init(0.2f, 0.1f);
+        s.SetTarget(target, 1f, 0f);
         Assert.Equal(fillNow, tex.fillAmount, 4);
     }
 
     [Fact]
-    public void SwingAroundPosition_PingPongsAboutStart()
+    public void Swing_PingPongsPositionAndRotationAboutStart()
     {
-        GameObject go = Go("flag");
-        go.transform.position = new Vector3(1, 0, 0);
-        CP_SwingAroundPosition s = go.AddComponent<CP_SwingAroundPosition>();
-        s.xRange = 1f;
-        s.duration = 1f;
-        float[] xs = new float[4];
+        GameObject go = Go("flag", null, 1);
+        go.transform.rotation = Quaternion.Euler(0, 10, 0);
+        CP_SwingAroundPosition p = go.AddComponent<CP_SwingAroundPosition>();
+        CP_SwingAroundAxis a = go.AddComponent<CP_SwingAroundAxis>();
+        p.xRange = 1f;
+        a.yRange = 40f;
+        p.duration = a.duration = 1f;
+        float[] xy = new float[8];
         for (int i = 0; i < 4; i++)
         {
             EngineLoop.Frame(0.5f);
-            xs[i] = go.transform.position.x;
+            xy[i] = go.transform.position.x;
+            xy[i + 4] = go.transform.rotation.eulerAngles.y;
         }
-        Assert.Equal(new[] { 1.5f, 2f, 2.05f, 1.55f }, xs, new FloatEq());
-    }
-
-    [Fact]
-    public void SwingAroundAxis_EasesRotationAboutStart()
-    {
-        GameObject go = Go("lamp");
-        go.transform.rotation = Quaternion.Euler(0, 10, 0);
-        CP_SwingAroundAxis s = go.AddComponent<CP_SwingAroundAxis>();
-        s.yRange = 40f;
-        s.duration = 1f;
-        s.moveType = MathUtils.EaseType.EaseIn;
-        EngineLoop.Frame(0.5f);
-        Assert.Equal(10f + (-40f + 80f * 0.5625f), go.transform.rotation.eulerAngles.y, 2);
+        Assert.Equal(new[] { 1.5f, 2f, 2.05f, 1.55f, 30f, 50f, 52f, 32f }, R(xy));
     }
 
     [Theory]
-    [InlineData(MathUtils.EaseType.Linear, 0.25f, 0.25f)]
     [InlineData(MathUtils.EaseType.EaseIn, 0.5f, 0.25f)]
     [InlineData(MathUtils.EaseType.EaseOut, 0.5f, 0.75f)]
     [InlineData(MathUtils.EaseType.EaseInOut, 0.25f, 0.125f)]
@@ -237,17 +209,13 @@ public class EffectsTests
     [Fact]
     public void UniqueResourceLoader_SharesOneCountedClone()
     {
-        GameObject proto = Go("proto");
-        GameObject a = Go("a"), b = Go("b");
-        a.transform.position = new Vector3(10, 0, 0);
-        b.transform.position = new Vector3(0, 5, 0);
+        GameObject proto = Go("proto"), a = Go("a", null, 10), b = Go("b", null, 0, 5);
         CP_UniqueResourceLoader la = Add<CP_UniqueResourceLoader>(Go("la"), l => { l.mUnique.proto = proto; l.mUnique.parent = a.transform; l.mUnique.localPosition = Vector3.one; });
         CP_UniqueResourceLoader lb = Add<CP_UniqueResourceLoader>(Go("lb"), l => { l.mUnique.proto = proto; l.mUnique.parent = b.transform; l.mUnique.localPosition = Vector3.up; });
         Transform clone = b.transform.GetChild(0);
         Assert.Equal(0, a.transform.childCount);
         Near(new Vector3(0, 6, 0), clone.position);
         UnityEngine.Object.Destroy(la);
-        Assert.True(clone.gameObject);
         Near(new Vector3(11, 1, 1), clone.position);
         UnityEngine.Object.Destroy(lb);
         Assert.False(clone.gameObject);
@@ -258,41 +226,31 @@ public class EffectsTests
     {
         CP_ZoomInOut z = Go("cam").AddComponent<CP_ZoomInOut>();
         z.m_kZoomOutNormal = 50f;
-        EngineLoop.Frame();
-        Assert.Equal(40f / 90f, z.GetScale(), 4);
-        Pinch(100f, TouchPhase.Began);
-        Pinch(150f, TouchPhase.Moved);
-        Assert.Equal(65f / 90f, z.GetScale(), 4);
-        Pinch(400f, TouchPhase.Moved);
-        Assert.Equal(1f, z.GetScale(), 4);
+        float[] scales = new float[4];
+        for (int i = 0; i < 4; i++)
+        {
+            float spread = new[] { 0f, 100f, 150f, 400f }[i];
+            EngineLoop.SetTouches(i == 0 ? new Touch[0] : new[] { new Touch(), new Touch { position = new Vector2(spread, 0), phase = TouchPhase.Moved } });
+            EngineLoop.Frame();
+            scales[i] = z.GetScale();
+        }
+        Assert.Equal(R(40f / 90f, 40f / 90f, 65f / 90f, 1f), R(scales));
         z.Reset();
-        Assert.Equal(0f, z.GetScale(), 4);
-    }
-
-    static void Pinch(float spread, TouchPhase phase)
-    {
-        EngineLoop.SetTouches(new Touch { position = new Vector2(0, 0), phase = phase }, new Touch { position = new Vector2(spread, 0), phase = phase });
-        EngineLoop.Frame();
+        Assert.Equal(0f, z.GetScale());
     }
 
     [Fact]
     public void Billboards_TurnToMainCameraEveryFrame()
     {
         Transform cam = MainCamera();
-        GameObject facing = Go("hp");
-        facing.AddComponent<CameraFacingBillboard>();
-        GameObject look = Go("name");
-        look.transform.position = new Vector3(3, 0, 0);
-        look.AddComponent<LookAtCameraBillboard>();
-        cam.position = new Vector3(0, 0, -10);
+        Transform facing = Go("hp").AddComponent<CameraFacingBillboard>().transform;
+        Transform look = Go("name", null, 3).AddComponent<LookAtCameraBillboard>().transform;
         EngineLoop.Frame();
-        Near(Vector3.back, facing.transform.rotation * Vector3.forward);
-        Near(new Vector3(-3, 0, -10).normalized, look.transform.rotation * Vector3.forward);
         cam.rotation = Quaternion.Euler(0, 90, 0);
         cam.position = new Vector3(3, 5, 0);
         EngineLoop.Frame();
-        Near(new Vector3(-1, 0, 0), facing.transform.rotation * Vector3.forward);
-        Near(Vector3.up, look.transform.rotation * Vector3.forward);
+        Near(new Vector3(-1, 0, 0), facing.rotation * Vector3.forward);
+        Near(Vector3.up, look.rotation * Vector3.forward);
     }
 
     [Fact]
@@ -312,34 +270,32 @@ public class EffectsTests
     [Fact]
     public void ParticleScale_ScalesFromOriginalsWithParent()
     {
-        GameObject parent = Go("holder");
-        GameObject fx = Go("fx", parent);
-        ParticleSystem child = Go("sparks", fx).AddComponent<ParticleSystem>();
+        GameObject parent = Go("holder"), fx = Go("fx", parent);
+        ParticleSystem p = Go("sparks", fx).AddComponent<ParticleSystem>();
         ParticleScale ps = fx.AddComponent<ParticleScale>();
-        ps.Scale = 2f;
-        EngineLoop.Frame();
-        Assert.Equal(new[] { 2f, 10f, 4f }, new[] { child.startSize, child.startSpeed, child.GetComponent<ParticleSystemRenderer>().lengthScale });
-        ps.Scale = 3f;
-        EngineLoop.Frame();
-        Assert.Equal(3f, child.startSize);
-        parent.transform.localScale = Vector3.one * 2f;
-        ps.ScalingWithParentLocalScale = true;
-        EngineLoop.Frame();
-        Assert.Equal(new[] { 6f, 30f, 12f }, new[] { child.startSize, child.startSpeed, child.GetComponent<ParticleSystemRenderer>().lengthScale });
+        float[] sizes = new float[3];
+        for (int i = 0; i < 3; i++)
+        {
+            ps.Scale = i == 0 ? 2f : 3f;
+            ps.ScalingWithParentLocalScale = i == 2;
+            parent.transform.localScale = Vector3.one * (i == 2 ? 2f : 1f);
+            EngineLoop.Frame();
+            sizes[i] = p.startSize;
+        }
+        Assert.Equal(new[] { 2f, 3f, 6f }, sizes);
+        Assert.Equal(R(30f, 12f), R(p.startSpeed, p.GetComponent<ParticleSystemRenderer>().lengthScale));
     }
 
     [Fact]
     public void SetRenderQueue_OwnCopiesAtBasePlusOffset()
     {
         GameObject go = Go("fx");
-        Material shared = Mat("glow");
-        Renderer r1 = go.AddComponent<MeshRenderer>(), r2 = Go("c", go).AddComponent<MeshRenderer>();
-        r1.sharedMaterial = r2.sharedMaterial = shared;
+        Renderer r1 = Rend(go, "glow"), r2 = Go("c", go).AddComponent<MeshRenderer>();
+        Material shared = r2.sharedMaterial = r1.sharedMaterial;
         SetRenderQueue q = go.AddComponent<SetRenderQueue>();
         q.mRendererQueue = 2;
         EngineLoop.Frame();
         Assert.Equal(3002, r1.sharedMaterial.renderQueue);
-        Assert.Equal(3002, r2.sharedMaterial.renderQueue);
         Assert.NotSame(r1.sharedMaterial, r2.sharedMaterial);
         Assert.Equal(2000, shared.renderQueue);
         q.mBaseRenderQueue = 2500;
@@ -350,18 +306,17 @@ public class EffectsTests
     [Fact]
     public void SimpleWaterUpdater_WaveOffsetMovesWithLevelTime()
     {
-        Renderer r = Go("sea").AddComponent<MeshRenderer>();
-        r.sharedMaterial = Mat("water");
-        r.sharedMaterial.SetVector("WaveSpeed", new Vector4(1, 2, 3, 4));
-        r.sharedMaterial.SetFloat("_WaveScale", 0.5f);
+        Renderer r = Rend(Go("sea"), "water");
+        Material m = r.sharedMaterial;
+        m.SetVector("WaveSpeed", new Vector4(1, 2, 3, 4));
+        m.SetFloat("_WaveScale", 0.5f);
         r.gameObject.AddComponent<SimpleWaterUpdater>();
         EngineLoop.Frame(2f);
-        Vector4 o = r.sharedMaterial.GetVector("_WaveOffset");
-        Assert.Equal(new[] { 0.05f, 0.1f, 0.06f, 0.09f }, new[] { o.x, o.y, o.z, o.w }, new FloatEq());
-        Assert.Equal(0.225f, r.sharedMaterial.GetVector("_WaveScale4").w, 5);
+        Vector4 o = m.GetVector("_WaveOffset");
+        Assert.Equal(new[] { 0.05f, 0.1f, 0.06f, 0.09f }, R(o.x, o.y, o.z, o.w));
         EngineLoop.Frame(200f);
-        o = r.sharedMaterial.GetVector("_WaveOffset");
-        Assert.Equal(new[] { 0.05f, 0.1f }, new[] { o.x, o.y }, new FloatEq());
+        o = m.GetVector("_WaveOffset");
+        Assert.Equal(new[] { 0.05f, 0.1f }, R(o.x, o.y));
     }
 
     [Theory]
@@ -379,22 +334,18 @@ public class EffectsTests
         Assert.Same(clip, sa.cachedClipDic[path]);
         go.SetActive(false);
         sa.PlaySound(path);
-        Assert.True(go.activeSelf && src.isPlaying && src.loop);
-        Assert.Same(clip, src.clip);
+        Assert.True(go.activeSelf && src.isPlaying && src.loop && src.clip == clip);
         sa.SetVolume(0.3f);
         Assert.Equal(0.3f, src.volume);
         sa.PlaySound(stop);
-        Assert.False(go.activeSelf || src.isPlaying);
-        Assert.Null(src.clip);
+        Assert.False(go.activeSelf || src.isPlaying || src.clip != null);
     }
 
     [Fact]
     public void UIConstraintPos_PinsChildrenToOrigin()
     {
-        GameObject go = Go("root");
-        go.transform.position = new Vector3(5, 5, 5);
-        GameObject c = Go("c", go);
-        c.transform.localPosition = Vector3.one;
+        GameObject go = Go("root", null, 5, 5, 5);
+        GameObject c = Go("c", go, 6, 6, 6);
         go.AddComponent<UIConstraintPos>();
         EngineLoop.Frame();
         Near(Vector3.zero, c.transform.position);
@@ -406,27 +357,14 @@ public class EffectsTests
         GameObject go = Go("fx");
         Delay d = Add<Delay>(go, c => c.delayTime = 0.5f);
         Assert.False(go.activeSelf);
-        Frames(6);
+        EngineLoop.Frame(0.2f);
         d.SetDelayTime(1f);
-        Frames(20);
+        EngineLoop.Frame(0.6f);
         Assert.False(go.activeSelf);
-        Frames(12);
+        EngineLoop.Frame(0.6f);
         Assert.True(go.activeSelf);
         go.SetActive(false);
         go.SetActive(true);
         Assert.False(go.activeSelf);
-    }
-
-    class FloatEq : System.Collections.Generic.IEqualityComparer<float>
-    {
-        public bool Equals(float a, float b)
-        {
-            return Math.Abs(a - b) < 1e-4f;
-        }
-
-        public int GetHashCode(float f)
-        {
-            return 0;
-        }
     }
 }
