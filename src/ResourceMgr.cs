@@ -62,6 +62,11 @@ public static class ResourceMgr
         }
     }
 
+    public static AudioClip LoadAudioClip(string name)
+    {
+        return Resources.Load<AudioClip>(name);
+    }
+
     static string FindFile(string relativePath)
     {
         string updated = Path.Combine(HotBytesUpdater.UAB_ROOT_PATH, relativePath);
