@@ -6,4 +6,12 @@ using UnityEngine;
 /// </summary>
 public static class UnityTools
 {
+    public static void SetLayerRecursively(GameObject go, int iLayer)
+    {
+        go.layer = iLayer;
+        for (int i = 0; i < go.transform.childCount; i++)
+        {
+            SetLayerRecursively(go.transform.GetChild(i).gameObject, iLayer);
+        }
+    }
 }

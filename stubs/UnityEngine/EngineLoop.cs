@@ -141,6 +141,12 @@ namespace UnityEngine
             Input.s_mouse[button] = down;
         }
 
+        // Whether Input reports a touch device.
+        public static void SetTouchSupported(bool supported)
+        {
+            Input.s_touchSupported = supported;
+        }
+
         // The touches Input reports until they are set again.
         public static void SetTouches(params Touch[] touches)
         {

@@ -29,6 +29,7 @@ namespace UnityEngine
         internal static HashSet<KeyCode> s_keysUp = new HashSet<KeyCode>();
         internal static bool[] s_mouse = new bool[3];
         internal static Touch[] s_touches = new Touch[0];
+        internal static bool s_touchSupported;
 
         public static bool GetKeyUp(KeyCode key)
         {
@@ -39,6 +40,8 @@ namespace UnityEngine
         {
             return s_mouse[button];
         }
+
+        public static bool touchSupported { get { return s_touchSupported; } }
 
         public static int touchCount { get { return s_touches.Length; } }
 
@@ -52,6 +55,7 @@ namespace UnityEngine
             s_keysUp.Clear();
             s_mouse = new bool[3];
             s_touches = new Touch[0];
+            s_touchSupported = false;
         }
     }
 }
