@@ -22,4 +22,13 @@ public static class UnityTools
         }
         return mats.ToArray();
     }
+
+    public static void SetLayerRecursively(GameObject go, int iLayer)
+    {
+        go.layer = iLayer;
+        for (int i = 0; i < go.transform.childCount; i++)
+        {
+            SetLayerRecursively(go.transform.GetChild(i).gameObject, iLayer);
+        }
+    }
 }
