@@ -52,6 +52,28 @@ public class UICamera : MonoBehaviour
     // Receives the events of touches that hit no widget.
     public static GameObject fallThrough;
 
+    static List<UICamera> s_list = new List<UICamera>();
+
+    // The camera of the first enabled UICamera.
+    public static Camera mainCamera
+    {
+        get
+        {
+            UICamera uiCamera = s_list.Find(c => c);
+            return uiCamera != null ? uiCamera.GetComponent<Camera>() : null;
+        }
+    }
+
+    void OnEnable()
+    {
+        s_list.Add(this);
+    }
+
+    void OnDisable()
+    {
+        s_list.Remove(this);
+    }
+
     // Stand-in only: delivers an event (OnClick, OnPress with a bool, OnDrag with a Vector2 delta,
     // ...) as a touch on `hit` would. A touch on nothing, or on an object whose collider is
     // disabled, goes to fallThrough.
