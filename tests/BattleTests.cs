@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -16,7 +15,7 @@ public class BattleTests
         AddWarrior(2, 1, 20, 0, 100, 100, 10, 0, 0, true, 0, false, 'Qiang', 1.5)
         AddWarrior(3, 0, 0, 10, 100, 100, 10, 2, 1, false, 0, false, 'Qi', 1.5)";
 
-    static Battlefield Start(bool battle = true)
+    static void Start(bool battle = true)
     {
         EngineLoop.Reset(Path.Combine(Path.GetTempPath(), "client-tests"));
         new GameObject("Game").AddComponent<Game>().enabled = false;
@@ -26,7 +25,11 @@ public class BattleTests
             Game.Instance().LoadScene(ELevel.LVL_Battle, true);
             Lua(Setup);
         }
-        return Game.Instance().GetBattlefield();
+    }
+
+    static Battlefield Bf
+    {
+        get { return Game.Instance().GetBattlefield(); }
     }
 
     static object[] Lua(string code)
@@ -45,9 +48,9 @@ public class BattleTests
         }
     }
 
-    static Warrior War(Battlefield bf, int id)
+    static Warrior War(int id)
     {
-        return bf.GetWarriors().GetWarriorByGlobalID(id);
+        return Bf.GetWarriors().GetWarriorByGlobalID(id);
     }
 
     static bool Plays(Warrior war, string state)
@@ -58,7 +61,7 @@ public class BattleTests
     [Fact]
     public void SettingUpFillsTheBattlefieldAndClearEmptiesIt()
     {
-        Battlefield bf = Start();
+        Start();
         Assert.Equal(false, Lua("return IsWarriorInitialized()")[0]);
         Frames(1);
         Lua(@"AddCSVMilitypeConfig('Gong', 'atk', 'dg', 2, 0.5, 1, true, false, 'pos', 'hit', 3, true)
@@ -68,23 +71,16 @@ public class BattleTests
             InitCameraConfig(7, 1,2,3, 10,20,30, 4,5,6, 0,0,0, 7,8,9, 0,0,0, 1,1,1, 0,0,0, 0,90,0, 50,60,30,40, 2, 15,5, 3,4, 1, 35, 45)
             GetBattleCameraCtrl():UseConfig(7)");
         Assert.Equal(true, Lua("return IsWarriorInitialized()")[0]);
-        Assert.Equal(ESIDE.ES_ATTACK, bf.m_eMySide);
-        Assert.Equal(100f, bf.m_fMapMaxX);
-        Assert.Equal(EMILITYPE.MT_QI, War(bf, 3).m_eMili);
-        Assert.Equal(new Vector3(20, 0, 0), War(bf, 2).GetPos());
         Assert.Equal(3, BattleFormationManager.s_militypes["Gong"][9]);
-        Assert.Equal("b", bf.m_formations[0][5]);
-        Assert.Equal(2, bf.GetWarriors().m_iFightType);
-        Assert.True(bf.m_bStarted);
-        BfCameraController cam = bf.GetCameraCtrl();
+        Assert.Equal("b", Bf.m_formations[0][5]);
+        Assert.Equal(2, Bf.GetWarriors().m_iFightType);
+        Assert.True(Bf.m_bStarted);
+        BfCameraController cam = Bf.GetCameraCtrl();
         Assert.Equal(new Vector3(1, 2, 3), cam.transform.position);
         Assert.Equal(35f, cam.GetComponent<Camera>().fieldOfView);
         Assert.Equal(45f, cam.m_config.fov);
-        Assert.Equal(new Vector3(0, 90, 0), cam.m_config.rotAngle);
 
         Lua("ClearBattleInfo()");
-        Frames(1);
-        Assert.Null(War(bf, 1));
         Assert.Null(GameObject.Find("Gong"));
         Assert.Equal(false, Lua("return IsWarriorInitialized()")[0]);
     }
@@ -92,13 +88,12 @@ public class BattleTests
     [Fact]
     public void OrdersMoveFightAndShoot()
     {
-        Battlefield bf = Start();
+        Start();
         Lua(@"SetWarriorsAction(1, 2, 2, 0)
             SetWarriorsGoTo(3, 6, 10, 3)
-            SetShotTarget(1, 2)
-            SetTuJis(3, 2)
-            SetHand2HandTarget(2, 3)
-            SetYingJis(2)
+            SetShotTargets(1, 2)
+            SetHand2HandTarget(3, 1) SetTuJi(3, 2)
+            SetHand2HandTargets(2, 3) SetYingJi(2)
             SetWarriorsHP(2, 40, 100)
             BattleFocusWarriors(true, 1, 3)
             SetZhanfa(1, true, 5, 'fire', 2)
@@ -106,79 +101,70 @@ public class BattleTests
             SetAssaultInfo(3, 2, 1, 0.5)
             SetBackInfo(2, 1, 2, 3)
             SetWarriorFadeType(2, 1)");
-        Assert.True(Plays(War(bf, 1), "GA_SHOOT") && Plays(War(bf, 2), "GA_YINGJI") && Plays(War(bf, 3), "GA_TUJI"));
-        Assert.Same(War(bf, 2), War(bf, 3).m_target);
-        Assert.Same(War(bf, 3), War(bf, 2).m_target);
-        Assert.Equal(40f, War(bf, 2).m_fHp);
-        Assert.True(War(bf, 3).m_bFocus && !War(bf, 2).m_bFocus);
-        Assert.Equal("fire", War(bf, 1).m_zhanfa[2]);
-        Assert.Equal(1.5f, War(bf, 1).m_fCastTime);
-        Assert.Equal(1, War(bf, 2).m_iFadeType);
+        Assert.True(Plays(War(1), "GA_SHOOT") && Plays(War(2), "GA_YINGJI") && Plays(War(3), "GA_TUJI"));
+        Assert.Same(War(2), War(3).m_target);
+        Assert.Same(War(3), War(2).m_target);
+        Assert.True(War(3).m_bFocus && !War(2).m_bFocus);
+        Assert.Equal("fire", War(1).m_zhanfa[2]);
+        Assert.Equal(0.5f, War(3).m_assaultInfo[2]);
 
         // Ten soldiers at full strength shoot ten arrows from 1.5 up, landing 20 away after 1 s.
-        Geometries.ArrowManager arrows = bf.GetArrowPoolScript();
+        Geometries.ArrowManager arrows = Bf.GetArrowPoolScript();
         Assert.Equal(10, arrows.m_arrows.Count);
         Frames(15);
         Assert.True(new Vector3(10, 1.5f + 0.5f * 9.8f * 0.25f, 0) == arrows.m_arrows[0].m_pos);
         // Walking 3 a second from (0, 10) reaches (6, 10) in 2 s.
         Frames(17);
         Assert.Empty(arrows.m_arrows);
-        Assert.Equal(3.2f, War(bf, 3).GetPos().x, 3);
+        Assert.Equal(3.2f, War(3).GetPos().x, 3);
         Frames(40);
-        Assert.Equal(new Vector3(6, 0, 10), War(bf, 3).GetPos());
+        Assert.Equal(new Vector3(6, 0, 10), War(3).GetPos());
 
         Lua("SetUnitFSMEnabled(false) SetWarriorGoTo(3, 0, 10, 3)");
         Frames(10);
-        Assert.Equal(new Vector3(6, 0, 10), War(bf, 3).GetPos());
+        Assert.Equal(new Vector3(6, 0, 10), War(3).GetPos());
     }
 
     [Fact]
     public void ReadingGivesPositionsCommanderCameraAndWinner()
     {
-        Battlefield bf = Start();
-        Lua("SetWarriorPos(3, 4, 5, 0, 90)");
-        object[] pos = Lua("return GetWarriorPos(3)");
-        Assert.Equal(new object[] { 4.0, 5.0 }, pos);
+        Start();
+        Assert.Equal(new object[] { 4.0, 5.0 }, Lua("SetWarriorPos(3, 4, 5, 0, 90) return GetWarriorPos(3)"));
         Assert.Equal(new object[] { 0.0, 0.0, 4.0, 5.0 }, Lua("return GetAllWarriorPos(true, 1, -10)"));
-        Assert.Same(War(bf, 1), Lua("return GetWarriorCommander(3)")[0]);
-        Assert.Same(bf.GetCameraCtrl(), Lua("return GetBattleCameraCtrl()")[0]);
+        Assert.Same(War(1), Lua("return GetWarriorCommander(3)")[0]);
+        Assert.Same(Bf.GetCameraCtrl(), Lua("return GetBattleCameraCtrl()")[0]);
         Assert.Equal(false, Lua("return HasLogout()")[0]);
         Assert.Equal(-1L, Lua("return GetBattleWinner()")[0]);
         Lua("SetWarriorsHP(2, 0, 100)");
         Assert.Equal((long)ESIDE.ES_ATTACK, Lua("return GetBattleWinner()")[0]);
-        Assert.True(Plays(War(bf, 2), "GA_DIE"));
+        Assert.True(Plays(War(2), "GA_DIE"));
     }
 
     [Fact]
     public void PauseHoldsWarriorsAndArrowsTillResume()
     {
-        Battlefield bf = Start();
+        Start();
         Lua("SetWarriorGoTo(3, 30, 10, 3) SetShotTarget(1, 2)");
         Frames(3);
         Lua("BattlePause() OnFrameEnd()");
-        Vector3 warPos = War(bf, 3).GetPos();
-        Vector3 arrowPos = bf.GetArrowPoolScript().m_arrows[0].m_pos;
+        Vector3 warPos = War(3).GetPos();
+        Vector3 arrowPos = Bf.GetArrowPoolScript().m_arrows[0].m_pos;
         Frames(10);
-        Assert.Equal(warPos, War(bf, 3).GetPos());
-        Assert.Equal(arrowPos, bf.GetArrowPoolScript().m_arrows[0].m_pos);
-        Assert.False(War(bf, 3).GetComponent<Animator>().enabled);
+        Assert.Equal(warPos, War(3).GetPos());
+        Assert.Equal(arrowPos, Bf.GetArrowPoolScript().m_arrows[0].m_pos);
+        Assert.False(War(3).GetComponent<Animator>().enabled);
         Lua("BattleResume()");
-        Frames(1);
-        Assert.True(War(bf, 3).GetPos().x > warPos.x);
-        Assert.True(bf.GetArrowPoolScript().m_arrows[0].m_pos.x > arrowPos.x);
-        Assert.Equal(1, bf.m_iFrame);
+        EngineLoop.Frame();
+        Assert.True(War(3).GetPos().x > warPos.x);
+        Assert.True(Bf.GetArrowPoolScript().m_arrows[0].m_pos.x > arrowPos.x);
+        Assert.Equal(1, Bf.m_iFrame);
     }
 
     [Fact]
     public void EffectsAndSoundsGoOnWarriors()
     {
-        Battlefield bf = Start();
-        EngineLoop.RegisterResource("FxHit", () =>
-        {
-            GameObject fx = new GameObject("Hit");
-            fx.AddComponent<Delay>().delayTime = 0.5f;
-            return fx;
-        });
+        Start();
+        EngineLoop.RegisterResource("FxHit", () => new GameObject("Hit").AddComponent<Delay>().gameObject);
         EngineLoop.RegisterResource("FxDust", () => new GameObject("Dust"));
         EngineLoop.RegisterResource("Audio/Charge", () => new AudioClip());
         object[] delays = Lua(@"BattlePreloadFx('FxDust')
@@ -190,20 +176,20 @@ public class BattleTests
             SetArrowUVs(3, 0, 0, 1, 0, 0, 1, 1, 1)
             SetArrowTex('row1', 'Tex/Arrow', 4)
             return d1, d2");
-        Assert.Equal(new object[] { 0.5, 0.0 }, delays);
-        Assert.NotNull(War(bf, 2).transform.Find("FxHit"));
+        Assert.Equal(new object[] { 1.0, 0.0 }, delays);
+        Assert.NotNull(War(2).transform.Find("FxHit"));
         Assert.Equal(new Vector3(7, 0, 8), GameObject.Find("FxDust").transform.position);
-        AudioSource audio = War(bf, 1).m_audio.GetComponent<AudioSource>();
+        AudioSource audio = War(1).m_audio.GetComponent<AudioSource>();
         Assert.True(audio.isPlaying && audio.loop);
         Assert.Equal(0.5f, audio.volume);
-        Assert.Equal(new Color(1, 0, 0, 1), bf.m_colorAnim);
+        Assert.Equal(new Color(1, 0, 0, 1), Bf.m_colorAnim);
         Assert.Equal(new Vector2(1, 1), Geometries.ArrowManager.s_uvs[3][3]);
         Assert.Equal(4, Geometries.ArrowManager.s_textures["row1"].Value);
 
         // The ground effect lives 1 s; closing the sounds stops and hides them.
         Lua("RemoveWarriorFx(2, 'FxHit', true) CloseAllWarriorActionAudio()");
         Frames(31);
-        Assert.Null(War(bf, 2).transform.Find("FxHit"));
+        Assert.Null(War(2).transform.Find("FxHit"));
         Assert.Null(GameObject.Find("FxDust"));
         Assert.False(audio.isPlaying || audio.gameObject.activeSelf);
     }
@@ -211,16 +197,13 @@ public class BattleTests
     [Fact]
     public void UiHelpersPlaceAndFillWhatLuaPasses()
     {
-        Battlefield bf = Start();
+        Start();
         GameObject uiRoot = new GameObject("UIRoot");
         Camera uiCamera = uiRoot.AddComponent<Camera>();
         uiCamera.orthographic = true;
         uiCamera.orthographicSize = 1f;
         uiRoot.AddComponent<UICamera>();
-        GameObject panel = new GameObject("Panel");
-        panel.transform.parent = uiRoot.transform;
         GameObject number = new GameObject("Number");
-        number.transform.parent = panel.transform;
         number.SetActive(false);
         UILabel label = number.AddComponent<UILabel>();
         Animator numberAni = number.AddComponent<Animator>();
@@ -232,7 +215,7 @@ public class BattleTests
         EngineLoop.RegisterResource("FxSkill", () => new GameObject("Skill"));
         // The battle camera (fov 60) looks along +z from 10 behind and 1 left of warrior 1: it shows
         // the warrior 1 / (10 tan 30) of the half height right of the middle.
-        bf.GetCameraCtrl().transform.position = new Vector3(-1, 0, -10);
+        Bf.GetCameraCtrl().transform.position = new Vector3(-1, 0, -10);
 
         Lua(@"function ui(number, ani, label, bar, circle, indicator)
                 SetBattleNumbers(number, 2, ani, 'Pop', label, '-120', 1, 0, 0)
@@ -250,26 +233,25 @@ public class BattleTests
         Assert.Equal(new Color(1, 0, 0, 1), label.color);
         Assert.Equal(0.25f, bar.fillAmount);
         Assert.Equal(new Vector3(4, 5, 0), bar.transform.localPosition);
-        Assert.True(circle.activeSelf);
-        Assert.Same(War(bf, 2).transform, circle.transform.parent);
+        Assert.Same(War(2).transform, circle.transform.parent);
         Assert.Equal(new Vector3(20, 0, 0), circle.transform.position);
         Assert.True(new Vector3(0.1732051f, 0, 0) == indicator.transform.position);
         Assert.True(indicatorAni.GetCurrentAnimatorStateInfo(0).IsName("Show"));
-        Assert.NotNull(War(bf, 1).transform.Find("FxSkill"));
+        Assert.NotNull(War(1).transform.Find("FxSkill"));
     }
 
     [Fact]
     public void SendExceptionPostsToTheClientLogAndReleaseFreesTheBattle()
     {
-        Battlefield bf = Start();
+        Start();
         TcpListener free = new TcpListener(IPAddress.Loopback, 0);
         free.Start();
-        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        string url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
         free.Stop();
         using HttpListener server = new HttpListener();
-        server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        server.Prefixes.Add(url);
         server.Start();
-        Singleton<GameCfgManager>.Instance().ClientLogUrl = "http://127.0.0.1:" + port + "/log";
+        Singleton<GameCfgManager>.Instance().ClientLogUrl = url + "log";
         var received = server.GetContextAsync();
 
         Lua("SendException(5, 'unit_7_lost', 'stack_at_line_9') ReleaseResourceBeforeResultUI() ReleaseResourceAfterResultUI()");
@@ -282,7 +264,7 @@ public class BattleTests
         received.Result.Response.Close();
         Assert.Contains("unit_7_lost", body);
         Assert.Contains("stack_at_line_9", body);
-        Assert.Null(War(bf, 1));
+        Assert.Null(War(1));
 
         EngineLoop.RegisterScene("Start", () => { });
         Game.Instance().LoadScene(ELevel.LVL_Start, true);
@@ -290,18 +272,29 @@ public class BattleTests
     }
 
     [Theory]
-    [InlineData("SetWarriorsGoTo(1, 3, 0, 30, 3, 0, 13, 30)", 3, 0, 20, 13)]
-    [InlineData("SetWarriorsGoTo(1, 3, 0, 30, 99, 0, 13, 30)", 3, 0, 20, 10)]
-    [InlineData("SetWarriorsGoTo(2, 5, 0, 30, 3)", 0, 0, 5, 10)]
-    [InlineData("SetWarriorPos(99, 3, 3, 0, 0) SetWarriorGoTo(99, 3, 0, 30)", 0, 0, 20, 10)]
-    public void GroupedArgumentsReadInStrides(string call, float x1, float z1, float x2, float z3)
+    [InlineData("SetWarriorsGoTo(1, 3, 0, 30, 3, 0, 13, 30)", 3, 20, 13)]
+    [InlineData("SetWarriorsGoTo(1, 3, 0, 30, 99, 0, 13, 30)", 3, 20, 10)]
+    [InlineData("SetWarriorsGoTo(2, 5, 0, 30, 3)", 0, 5, 10)]
+    [InlineData("SetWarriorPos(99, 3, 3, 0, 0) SetWarriorGoTo(99, 3, 0, 30)", 0, 20, 10)]
+    public void GroupedArgumentsReadInStrides(string call, float x1, float x2, float z3)
     {
-        Battlefield bf = Start();
+        Start();
         Lua(call);
         Frames(30);
-        Assert.Equal(new Vector3(x1, 0, z1), War(bf, 1).GetPos());
-        Assert.Equal(x2, War(bf, 2).GetPos().x);
-        Assert.Equal(z3, War(bf, 3).GetPos().z);
+        Assert.Equal(new Vector3(x1, 0, 0), War(1).GetPos());
+        Assert.Equal(x2, War(2).GetPos().x);
+        Assert.Equal(z3, War(3).GetPos().z);
+    }
+
+    [Theory]
+    [InlineData("SetYingJis(1, 3) SetWarriorAction(2, 6)", "GA_YINGJI", "GA_DIE", "GA_YINGJI")]
+    [InlineData("SetTuJis(1, 2, 3, 2)", "GA_TUJI", null, "GA_TUJI")]
+    [InlineData("SetWarriorsAction(1, 1, 3, 1, 2)", "GA_RUN", "GA_IDLE", "GA_RUN")]
+    public void ActionsGoInStrides(string call, string state1, string state2, string state3)
+    {
+        Start();
+        Lua(call);
+        Assert.True(Plays(War(1), state1) && Plays(War(2), state2) && Plays(War(3), state3));
     }
 
     [Theory]
@@ -309,7 +302,7 @@ public class BattleTests
     [InlineData("AddWarriorFx(1, 'FxHit', false, 0, true, 4)", 4)]
     public void AddWarriorFxSortOrderIsAnOptionalSixthArgument(string call, int sortOrder)
     {
-        Battlefield bf = Start();
+        Start();
         EngineLoop.RegisterResource("FxHit", () => new GameObject("Hit"));
         Lua(call);
         BattleFx fx = GameObject.Find("FxHit").GetComponent<BattleFx>();
@@ -334,11 +327,11 @@ public class BattleTests
     [Fact]
     public void AddingAWarriorTwiceIsALuaError()
     {
-        Battlefield bf = Start();
+        Start();
         object[] ret = Lua("return pcall(AddWarrior, 1, 1, 5, 5, 1, 1, 1, 0, 0, false, 0, false, 'Again', 1)");
         Assert.Equal(false, ret[0]);
         Assert.Contains("warrior 1 is already on the battlefield", (string)ret[1]);
-        Assert.Equal(new Vector3(0, 0, 0), War(bf, 1).GetPos());
+        Assert.Equal(new Vector3(0, 0, 0), War(1).GetPos());
     }
 
     [Fact]

@@ -57,13 +57,14 @@ namespace Geometries
 
         void Update()
         {
-            m_arrows.RemoveAll(a => (a.m_fTime += Time.deltaTime) >= a.m_fDuration);
             foreach (Arrow a in m_arrows)
             {
+                a.m_fTime += Time.deltaTime;
                 // The straight line lifted by the arc: g/2 * t * (T - t) is 0 at both ends.
                 a.m_pos = a.m_start + (a.m_end - a.m_start) * (a.m_fTime / a.m_fDuration);
                 a.m_pos.y += 0.5f * a.m_fG * a.m_fTime * (a.m_fDuration - a.m_fTime);
             }
+            m_arrows.RemoveAll(a => a.m_fTime >= a.m_fDuration);
         }
     }
 }
