@@ -7,6 +7,7 @@ using UnityEngine;
 public enum EClientLogType
 {
     ECLT_GAMESTART_FLOW = 1,
+    ECLT_BATTLE_EXCEPTION,
 }
 
 public enum EClientDetailLogType
@@ -22,6 +23,7 @@ public enum EClientDetailLogType
     InitSystem,
     SwitchCdn,
     EnterGame,
+    BattleException,
 }
 
 /// <summary>

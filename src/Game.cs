@@ -30,9 +30,6 @@ public class Game : MonoBehaviour
         StartCoroutine(Singleton<GameInit>.Instance().Init());
     }
 
-    // ---- start-up and login (issue 4): LogUploader, StartLog, EndLog, IsResFirstDownloaded,
-    // DebugPlayerId, OnUserLogout, UpdateServerInfoAgain
-
     public ClientLogUploader LogUploader = new ClientLogUploader();
 
     // A player id the login request asks for on a debug server; 0 for the account's own.
@@ -77,9 +74,6 @@ public class Game : MonoBehaviour
         StartCoroutine(Singleton<GameInit>.Instance().Init());
     }
 
-    // ---- login screen (issue 5): IsInitialized, InitLuaProcess, GetCurScene, LoadScene,
-    // RequestUpdateGame
-
     ELevel m_eCurScene = ELevel.LVL_Start;
 
     public bool IsInitialized
@@ -119,6 +113,9 @@ public class Game : MonoBehaviour
             case ELevel.LVL_Start:
                 name = "Start";
                 break;
+            case ELevel.LVL_Battle:
+                LoadBattleScene();
+                return;
         }
         Application.LoadLevel(name);
     }
@@ -129,5 +126,29 @@ public class Game : MonoBehaviour
         Application.OpenURL(Singleton<GameCfgManager>.Instance().InstallationUrl);
     }
 
-    // ---- battle (issue 6): GetBattlefield, SendBattleException
+    Battlefield m_battlefield;
+
+    public Battlefield GetBattlefield()
+    {
+        return m_battlefield;
+    }
+
+    // The battle level has no scene file: its scene is built here around its Battlefield, which
+    // goes with the next level loaded.
+    void LoadBattleScene()
+    {
+        if (m_battlefield != null)
+        {
+            Destroy(m_battlefield.gameObject);
+        }
+        m_battlefield = new GameObject("Battlefield").AddComponent<Battlefield>();
+    }
+
+    // A battle script's error goes to the client log as "code|message|call stack".
+    public void SendBattleException(int ret, string message, byte[] callStack)
+    {
+        LogUploader.AddContent(EClientLogType.ECLT_BATTLE_EXCEPTION, EClientDetailLogType.BattleException,
+            ret + "|" + message + "|" + System.Text.Encoding.UTF8.GetString(callStack));
+        LogUploader.Upload(EClientLogType.ECLT_BATTLE_EXCEPTION, EClientDetailLogType.BattleException);
+    }
 }

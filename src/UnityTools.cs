@@ -31,4 +31,13 @@ public static class UnityTools
             SetLayerRecursively(go.transform.GetChild(i).gameObject, iLayer);
         }
     }
+
+    // Where a world point shows on the UI: the point of the UI camera's plane (z 0) over which the
+    // main camera shows it.
+    public static Vector3 GetUIPosition(Vector3 worldPos)
+    {
+        Vector3 pos = UICamera.mainCamera.ViewportToWorldPoint(Camera.main.WorldToViewportPoint(worldPos));
+        pos.z = 0f;
+        return pos;
+    }
 }
