@@ -4,7 +4,7 @@ using UnityEngine;
 public static class SkinnedMeshCombiner
 {
     // A new object drawing, with the material, the meshes of the renderers that use it merged into
-    // one mesh in world space; those renderers are switched off.
+    // one mesh in world space.
     public static GameObject Combine(SkinnedMeshRenderer[] renderers, Bounds bounds, Material material)
     {
         List<Vector3> vertices = new List<Vector3>();
@@ -23,7 +23,6 @@ public static class SkinnedMeshCombiner
             {
                 vertices.Add(r.transform.TransformPoint(v));
             }
-            r.enabled = false;
         }
         Mesh mesh = new Mesh();
         mesh.vertices = vertices.ToArray();
