@@ -1,3 +1,4 @@
+// Stand-in for the game's servers: the console program that runs ServerHost on the settings' 127.0.0.1 ports.
 using System;
 using System.IO;
 using System.Threading;
