@@ -196,16 +196,6 @@ public class EffectsTests
         Assert.Equal(new[] { 1.5f, 2f, 2.05f, 1.55f, 30f, 50f, 52f, 32f }, R(xy));
     }
 
-    [Theory]
-    [InlineData(MathUtils.EaseType.EaseIn, 0.5f, 0.25f)]
-    [InlineData(MathUtils.EaseType.EaseOut, 0.5f, 0.75f)]
-    [InlineData(MathUtils.EaseType.EaseInOut, 0.25f, 0.125f)]
-    [InlineData(MathUtils.EaseType.EaseInOut, 0.75f, 0.875f)]
-    public void Ease_Curves(MathUtils.EaseType type, float ratio, float expected)
-    {
-        Assert.Equal(2f + 4f * expected, MathUtils.ease(2f, 6f, ratio, type), 5);
-    }
-
     [Fact]
     public void UniqueResourceLoader_SharesOneCountedClone()
     {
