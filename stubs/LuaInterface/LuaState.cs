@@ -25,11 +25,6 @@ namespace LuaInterface
             return ObjectTranslator.Wrap(m_lua.DoString(chunk, "chunk"));
         }
 
-        public object[] DoFile(string fileName)
-        {
-            return ObjectTranslator.Wrap(m_lua.DoFile(fileName));
-        }
-
         public object this[string fullPath]
         {
             get { return ObjectTranslator.Wrap(m_lua[fullPath]); }
@@ -39,11 +34,6 @@ namespace LuaInterface
         public LuaFunction GetFunction(string fullPath)
         {
             return this[fullPath] as LuaFunction;
-        }
-
-        public LuaTable GetTable(string fullPath)
-        {
-            return this[fullPath] as LuaTable;
         }
 
         public void Close()

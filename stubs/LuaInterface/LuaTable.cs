@@ -18,12 +18,6 @@ namespace LuaInterface
             set { m_table[field] = ObjectTranslator.Unwrap(value); }
         }
 
-        public object this[object field]
-        {
-            get { return ObjectTranslator.Wrap(m_table[ObjectTranslator.Unwrap(field)]); }
-            set { m_table[ObjectTranslator.Unwrap(field)] = ObjectTranslator.Unwrap(value); }
-        }
-
         // A missing field gives the type's default (null for a LuaFunction).
         public void Get<T>(string field, out T value)
         {

@@ -8,7 +8,6 @@ namespace UnityEngine
 {
     public enum SendMessageOptions
     {
-        RequireReceiver,
         DontRequireReceiver
     }
 
@@ -154,19 +153,13 @@ namespace UnityEngine
 
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
-            bool received = false;
             foreach (Component c in m_components.ToArray())
             {
                 MethodInfo m = c is MonoBehaviour ? EngineLoop.FindMethod(c.GetType(), methodName, 1) : null;
                 if (m != null)
                 {
-                    received = true;
                     EngineLoop.Call((MonoBehaviour)c, m, value);
                 }
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver)
-            {
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
             }
         }
 

@@ -12,8 +12,6 @@ namespace UnityEngine
     {
         Began,
         Moved,
-        Stationary,
-        Ended,
         Canceled
     }
 

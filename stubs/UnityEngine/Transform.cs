@@ -6,8 +6,7 @@ namespace UnityEngine
 {
     public enum Space
     {
-        World,
-        Self
+        World
     }
 
     public class Transform : Component
@@ -110,7 +109,7 @@ namespace UnityEngine
 
         public void Translate(Vector3 translation, Space relativeTo)
         {
-            position += relativeTo == Space.World ? translation : rotation * translation;
+            position += translation;
         }
 
         public void RotateAround(Vector3 point, Vector3 axis, float angle)

@@ -28,11 +28,5 @@ namespace UnityEngine
         {
             SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
         }
-
-        public void Encapsulate(Bounds bounds)
-        {
-            Encapsulate(bounds.min);
-            Encapsulate(bounds.max);
-        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Random: one shared generator; int Range excludes max, float Range includes it.
+// Stand-in for Unity's Random: one shared generator; Range includes max.
 namespace UnityEngine
 {
     public static class Random
@@ -6,11 +6,6 @@ namespace UnityEngine
         static System.Random s_random = new System.Random();
 
         public static float value { get { return (float)s_random.NextDouble(); } }
-
-        public static int Range(int min, int max)
-        {
-            return min < max ? s_random.Next(min, max) : min;
-        }
 
         public static float Range(float min, float max)
         {

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Vector2: a 2D vector (touch positions, drag deltas, UVs), convertible to and from Vector3.
+// Stand-in for Unity's Vector2: a 2D vector (touch positions, drag deltas, UVs), convertible to Vector3.
 namespace UnityEngine
 {
     public struct Vector2
@@ -12,10 +12,6 @@ namespace UnityEngine
             this.y = y;
         }
 
-        public static Vector2 operator +(Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
-        public static Vector2 operator -(Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-
         public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0f); }
-        public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
     }
 }
