@@ -14,9 +14,6 @@ public static class Md5Sum
 
     public static string Calc(byte[] data)
     {
-        using (MD5 md5 = MD5.Create())
-        {
-            return BitConverter.ToString(md5.ComputeHash(data)).Replace("-", "").ToLower();
-        }
+        return Convert.ToHexStringLower(MD5.HashData(data));
     }
 }

@@ -63,7 +63,7 @@ public class EffectsTests
     {
         MainCamera().position = new Vector3(0, 0, dist);
         GameObject go = Go("fx");
-        go.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { -Vector3.one, Vector3.one } };
+        go.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { new Vector3(-1, -1, -1), Vector3.one } };
         Renderer r = Rend(go, "fx");
         r.sharedMaterial.SetColor("_TintColor", new Color(1, 1, 1, 0.8f));
         AlphaControl ac = go.AddComponent<AlphaControl>();
