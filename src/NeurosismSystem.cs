@@ -6,11 +6,8 @@ using UnityEngine;
 /// </summary>
 public static class NeurosismSystem
 {
-    public static bool IsGameStarted { get; private set; }
-
     public static void StartGame()
     {
-        IsGameStarted = true;
         Debug.Log("download is slow, start the waiting game.");
     }
 }

@@ -61,8 +61,6 @@ namespace UnityEngine
     {
         internal string m_name;
 
-        public float normalizedTime { get; internal set; }
-
         public bool IsName(string name)
         {
             return m_name == name;
@@ -78,7 +76,7 @@ namespace UnityEngine
 
         public void Play(string stateName, int layer, float normalizedTime)
         {
-            m_state = new AnimatorStateInfo { m_name = stateName, normalizedTime = normalizedTime };
+            m_state = new AnimatorStateInfo { m_name = stateName };
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
