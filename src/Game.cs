@@ -1,4 +1,3 @@
-using System.Collections;
 using UnityEngine;
 using Battle;
 
@@ -93,31 +92,19 @@ public class Game : MonoBehaviour
     }
 
     /// <summary>
-    /// Loads the level's scene; the current one again only when forced.
+    /// Loads the level's scene.
     /// </summary>
     public void LoadScene(ELevel level, bool force)
     {
-        if (level == m_eCurScene && !force)
+        m_eCurScene = level;
+        if (level == ELevel.LVL_Battle)
         {
+            LoadBattleScene();
             return;
         }
-        m_eCurScene = level;
-        if (level == ELevel.LVL_Start)
-        {
-            // The start scene brings its own Game, whose start runs init again.
-            Destroy(gameObject);
-        }
-        string name = null;
-        switch (level)
-        {
-            case ELevel.LVL_Start:
-                name = "Start";
-                break;
-            case ELevel.LVL_Battle:
-                LoadBattleScene();
-                return;
-        }
-        Application.LoadLevel(name);
+        // The start scene brings its own Game, whose start runs init again.
+        Destroy(gameObject);
+        Application.LoadLevel("Start");
     }
 
     // Sends the player to the installation package's page (download_url of the server list).

@@ -27,22 +27,17 @@ public static class ResourceMgr
     }
 
     /// <summary>
-    /// The prefab at path, or an instance of it named as the prefab; with dontDestroy the instance
-    /// outlives scene loads.
+    /// An instance of the prefab at path, named as the prefab; null when there is none.
     /// </summary>
     public static GameObject SyncLoadResource(string path, bool instantiate, bool dontDestroy)
     {
         GameObject prefab = Resources.Load<GameObject>(path);
-        if (prefab == null || !instantiate)
+        if (prefab == null)
         {
-            return prefab;
+            return null;
         }
         GameObject go = (GameObject)UnityEngine.Object.Instantiate(prefab);
         go.name = prefab.name;
-        if (dontDestroy)
-        {
-            UnityEngine.Object.DontDestroyOnLoad(go);
-        }
         return go;
     }
 
