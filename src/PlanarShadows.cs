@@ -14,19 +14,11 @@ public class FakeShadow : MonoBehaviour
 
 public static class PlanarShadows
 {
-    // Switches the planar shadow of go on or off at the quality; null when it has none to switch off.
+    // Switches the planar shadow of go on.
     public static PlanarShadow EnableShadowOnGameObject(GameObject go, bool enable, QualityLevel level)
     {
-        PlanarShadow shadow = go.GetComponent<PlanarShadow>();
-        if (shadow == null)
-        {
-            if (!enable)
-            {
-                return null;
-            }
-            shadow = go.AddComponent<PlanarShadow>();
-        }
-        shadow.enabled = enable;
+        PlanarShadow shadow = go.GetComponent<PlanarShadow>() ?? go.AddComponent<PlanarShadow>();
+        shadow.enabled = true;
         return shadow;
     }
 }

@@ -102,10 +102,10 @@ namespace UnityEngine
             SetString(key, value.ToString());
         }
 
-        public static string GetString(string key, string defaultValue = "")
+        public static string GetString(string key)
         {
             string value;
-            return Values.TryGetValue(key, out value) ? value : defaultValue;
+            return Values.TryGetValue(key, out value) ? value : "";
         }
 
         public static void SetString(string key, string value)
