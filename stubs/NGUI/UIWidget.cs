@@ -28,6 +28,4 @@ public class UISprite : UIBasicSprite
 public class UITexture : UIBasicSprite
 {
     [field: SerializeField] public Texture mainTexture { get; set; }
-
-    [field: SerializeField] public Shader shader { get; set; }
 }
