@@ -1,5 +1,5 @@
 // Stand-in for Unity's Animation, AnimationState, AnimationClip, Animator and AnimatorStateInfo.
-// Nothing is played: they keep the clips, the state asked to play and its normalized time.
+// Nothing is played: they keep the clips, the state asked to play and its normalized time; triggers change nothing.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -70,7 +70,6 @@ namespace UnityEngine
     public sealed class Animator : Behaviour
     {
         [SerializeField] AnimatorStateInfo m_state;
-        HashSet<string> m_triggers = new HashSet<string>();
 
         public bool isInitialized { get { return gameObject.activeInHierarchy; } }
 
@@ -86,7 +85,6 @@ namespace UnityEngine
 
         public void SetTrigger(string name)
         {
-            m_triggers.Add(name);
         }
     }
 }

@@ -70,10 +70,6 @@ namespace UnityEngine
         {
             get
             {
-                if (m_wait is Coroutine c)
-                {
-                    return c.m_done;
-                }
                 if (m_wait is WWW w)
                 {
                     return w.isDone;
@@ -105,12 +101,7 @@ namespace UnityEngine
                 if (!more)
                 {
                     m_stack.Pop();
-                    if (m_stack.Count == 0)
-                    {
-                        // Those waiting on this coroutine go on in the same frame, as in Unity.
-                        m_done = true;
-                        EngineLoop.s_coroutines.FindAll(w => w.m_wait == this && !w.m_done).ForEach(w => w.Step());
-                    }
+                    m_done = m_stack.Count == 0;
                     continue;
                 }
                 if (top.Current is IEnumerator nested)
