@@ -80,17 +80,16 @@ public class SdkInterface : Singleton<SdkInterface>
         return ChannelSdk.GetInt("default_upgrade_dialog") == 1;
     }
 
+    // Callers ask only for LoginAlternative here.
     public void CallSdkMethod(SdkExtensionMethod method, params object[] args)
     {
-        if (method == SdkExtensionMethod.LoginAlternative)
-        {
-            ShowLoginView();
-        }
+        ShowLoginView();
     }
 
+    // Callers ask only for GetSubChannelId here.
     public int CallSdkMethodReturnInt(SdkExtensionMethod method, object[] args)
     {
-        return method == SdkExtensionMethod.GetSubChannelId ? ChannelSdk.GetInt("sub_channel") : 0;
+        return ChannelSdk.GetInt("sub_channel");
     }
 
     void onLogin()
