@@ -46,15 +46,10 @@ namespace UnityEngine
             root.gameObject.m_dontDestroy = true;
         }
 
+        // Callers clone GameObjects only.
         public static Object Instantiate(Object original)
         {
-            GameObject go = original as GameObject ?? (original as Component)?.gameObject;
-            if ((object)go == null)
-            {
-                Object copy = (Object)original.MemberwiseClone();
-                copy.name = original.name + "(Clone)";
-                return copy;
-            }
+            GameObject go = (GameObject)original;
             var map = new Dictionary<object, Object>();
             GameObject clone = CloneTree(go, null, map);
             clone.name = go.name + "(Clone)";
@@ -69,7 +64,7 @@ namespace UnityEngine
             {
                 EngineLoop.Activate(g);
             }
-            return map[original];
+            return clone;
         }
 
         static GameObject CloneTree(GameObject src, Transform parent, Dictionary<object, Object> map)
