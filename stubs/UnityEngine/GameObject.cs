@@ -166,10 +166,10 @@ namespace UnityEngine
         // Only active objects are found; a name with '/' is a path from an object of the first name.
         public static GameObject Find(string name)
         {
-            string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
+            string[] parts = name.Split(new[] { '/' }, 2);
             foreach (GameObject g in EngineLoop.s_gameObjects)
             {
-                if (g.name == parts[0] && g.activeInHierarchy && (!name.StartsWith("/") || g.transform.m_parent == null))
+                if (g.name == parts[0] && g.activeInHierarchy)
                 {
                     Transform found = parts.Length > 1 ? g.transform.Find(parts[1]) : g.transform;
                     if (found != null && found.gameObject.activeInHierarchy)
