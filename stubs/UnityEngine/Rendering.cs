@@ -158,19 +158,15 @@ namespace UnityEngine
 
         public Material(Shader shader)
         {
-            this.shader = shader;
             name = shader.name;
         }
 
         public Material(Material source)
         {
             name = source.name;
-            shader = source.shader;
             renderQueue = source.renderQueue;
             m_values = new Dictionary<string, object>(source.m_values);
         }
-
-        public Shader shader { get; private set; }
 
         public int renderQueue { get; set; } = 2000;
 
