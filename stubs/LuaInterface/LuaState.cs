@@ -28,7 +28,6 @@ namespace LuaInterface
         public object this[string fullPath]
         {
             get { return ObjectTranslator.Wrap(m_lua[fullPath]); }
-            set { m_lua[fullPath] = ObjectTranslator.Unwrap(value); }
         }
 
         public LuaFunction GetFunction(string fullPath)

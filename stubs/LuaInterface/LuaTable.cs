@@ -15,7 +15,6 @@ namespace LuaInterface
         public object this[string field]
         {
             get { return ObjectTranslator.Wrap(m_table[field]); }
-            set { m_table[field] = ObjectTranslator.Unwrap(value); }
         }
 
         // A missing field gives the type's default (null for a LuaFunction).

@@ -21,7 +21,6 @@ namespace UnityEngine
         public Material[] sharedMaterials
         {
             get { return (Material[])m_materials.Clone(); }
-            set { m_materials = (Material[])value.Clone(); }
         }
 
         public Material material { get { return materials.Length > 0 ? m_materials[0] : null; } }
