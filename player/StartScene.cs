@@ -72,8 +72,7 @@ public static class StartScene
 
     static GameObject Button(string name, GameObject parent, string text = "", bool active = true)
     {
-        UILabel caption;
-        return Button(name, parent, out caption, text, active);
+        return Button(name, parent, out _, text, active);
     }
 
     static GameObject Window(string name)

@@ -132,8 +132,7 @@ namespace LuaInterface
 
         internal void Remove()
         {
-            ObjectTranslator translator;
-            m_translators.TryRemove(m_state.L, out translator);
+            m_translators.TryRemove(m_state.L, out _);
         }
 
         internal static object ChangeType(object value, Type type)
