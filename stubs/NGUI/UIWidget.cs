@@ -28,4 +28,6 @@ public class UISprite : UIBasicSprite
 public class UITexture : UIBasicSprite
 {
     [field: SerializeField] public Texture mainTexture { get; set; }
+
+    [field: SerializeField] public Shader shader { get; set; }
 }
