@@ -80,16 +80,17 @@ public class SdkInterface : Singleton<SdkInterface>
         return ChannelSdk.GetInt("default_upgrade_dialog") == 1;
     }
 
-    // Callers ask only for LoginAlternative here.
     public void CallSdkMethod(SdkExtensionMethod method, params object[] args)
     {
-        ShowLoginView();
+        if (method == SdkExtensionMethod.LoginAlternative)
+        {
+            ShowLoginView();
+        }
     }
 
-    // Callers ask only for GetSubChannelId here.
     public int CallSdkMethodReturnInt(SdkExtensionMethod method, object[] args)
     {
-        return ChannelSdk.GetInt("sub_channel");
+        return method == SdkExtensionMethod.GetSubChannelId ? ChannelSdk.GetInt("sub_channel") : 0;
     }
 
     void onLogin()
