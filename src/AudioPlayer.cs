@@ -26,10 +26,11 @@ public class AudioPlayer : MonoBehaviour
         return m_instance;
     }
 
+    // The sound plays on the parent's object when one is given, else on the player's own.
     public void Play(AUDIO_TYPE type, string path, bool loop, float volume, Transform parent)
     {
         Release((int)type);
-        AudioSource source = gameObject.AddComponent<AudioSource>();
+        AudioSource source = (parent != null ? parent.gameObject : gameObject).AddComponent<AudioSource>();
         source.clip = Resources.Load<AudioClip>(path);
         source.loop = loop;
         source.volume = volume;

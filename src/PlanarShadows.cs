@@ -14,11 +14,19 @@ public class FakeShadow : MonoBehaviour
 
 public static class PlanarShadows
 {
-    // Switches the planar shadow of go on.
+    // Switches the planar shadow of go on or off at the quality; null when it has none to switch off.
     public static PlanarShadow EnableShadowOnGameObject(GameObject go, bool enable, QualityLevel level)
     {
-        PlanarShadow shadow = go.GetComponent<PlanarShadow>() ?? go.AddComponent<PlanarShadow>();
-        shadow.enabled = true;
+        PlanarShadow shadow = go.GetComponent<PlanarShadow>();
+        if (shadow == null)
+        {
+            if (!enable)
+            {
+                return null;
+            }
+            shadow = go.AddComponent<PlanarShadow>();
+        }
+        shadow.enabled = enable;
         return shadow;
     }
 }

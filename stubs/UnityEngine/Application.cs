@@ -102,10 +102,10 @@ namespace UnityEngine
             SetString(key, value.ToString());
         }
 
-        public static string GetString(string key)
+        public static string GetString(string key, string defaultValue = "")
         {
             string value;
-            return Values.TryGetValue(key, out value) ? value : "";
+            return Values.TryGetValue(key, out value) ? value : defaultValue;
         }
 
         public static void SetString(string key, string value)
