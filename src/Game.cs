@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 using Battle;
 
@@ -92,19 +93,31 @@ public class Game : MonoBehaviour
     }
 
     /// <summary>
-    /// Loads the level's scene.
+    /// Loads the level's scene; the current one again only when forced.
     /// </summary>
     public void LoadScene(ELevel level, bool force)
     {
-        m_eCurScene = level;
-        if (level == ELevel.LVL_Battle)
+        if (level == m_eCurScene && !force)
         {
-            LoadBattleScene();
             return;
         }
-        // The start scene brings its own Game, whose start runs init again.
-        Destroy(gameObject);
-        Application.LoadLevel("Start");
+        m_eCurScene = level;
+        if (level == ELevel.LVL_Start)
+        {
+            // The start scene brings its own Game, whose start runs init again.
+            Destroy(gameObject);
+        }
+        string name = null;
+        switch (level)
+        {
+            case ELevel.LVL_Start:
+                name = "Start";
+                break;
+            case ELevel.LVL_Battle:
+                LoadBattleScene();
+                return;
+        }
+        Application.LoadLevel(name);
     }
 
     // Sends the player to the installation package's page (download_url of the server list).

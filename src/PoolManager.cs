@@ -34,6 +34,7 @@ namespace XEngine
         {
             public GameObject m_prefab;
             public PoolOption m_option;
+            public bool m_bDontDestroyOnLoad;
             public List<GameObject> m_free = new List<GameObject>();
             public List<GameObject> m_all = new List<GameObject>();
         }
@@ -43,7 +44,7 @@ namespace XEngine
         // The prefab is Resources/<strPath>/<strRes>; preloaded copies start in the free list.
         public void Create(string strName, string strPath, string strRes, PoolOption option, bool bDontDestroyOnLoad)
         {
-            Pool pool = new Pool { m_prefab = Resources.Load<GameObject>(strPath + "/" + strRes), m_option = option };
+            Pool pool = new Pool { m_prefab = Resources.Load<GameObject>(strPath + "/" + strRes), m_option = option, m_bDontDestroyOnLoad = bDontDestroyOnLoad };
             m_pools[strName] = pool;
             for (int i = 0; i < option.iPreloadAmount; i++)
             {
@@ -104,6 +105,10 @@ namespace XEngine
         GameObject _New(Pool pool)
         {
             GameObject go = (GameObject)UnityEngine.Object.Instantiate(pool.m_prefab);
+            if (pool.m_bDontDestroyOnLoad)
+            {
+                UnityEngine.Object.DontDestroyOnLoad(go);
+            }
             pool.m_all.Add(go);
             pool.m_option.onCreate(go);
             return go;

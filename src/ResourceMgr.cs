@@ -27,17 +27,22 @@ public static class ResourceMgr
     }
 
     /// <summary>
-    /// An instance of the prefab at path, named as the prefab; null when there is none.
+    /// The prefab at path, or an instance of it named as the prefab; with dontDestroy the instance
+    /// outlives scene loads.
     /// </summary>
     public static GameObject SyncLoadResource(string path, bool instantiate, bool dontDestroy)
     {
         GameObject prefab = Resources.Load<GameObject>(path);
-        if (prefab == null)
+        if (prefab == null || !instantiate)
         {
-            return null;
+            return prefab;
         }
         GameObject go = (GameObject)UnityEngine.Object.Instantiate(prefab);
         go.name = prefab.name;
+        if (dontDestroy)
+        {
+            UnityEngine.Object.DontDestroyOnLoad(go);
+        }
         return go;
     }
 
