@@ -6,8 +6,11 @@ using UnityEngine;
 /// </summary>
 public static class NeurosismSystem
 {
+    public static bool IsGameStarted { get; private set; }
+
     public static void StartGame()
     {
+        IsGameStarted = true;
         Debug.Log("download is slow, start the waiting game.");
     }
 }

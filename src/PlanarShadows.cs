@@ -5,6 +5,7 @@ public class PlanarShadow : MonoBehaviour
 {
     public Color ShadowColor = Color.gray;
     public float SHADOW_ATTITUDE_OFFSET;
+    public QualityLevel qualityLevel;
 }
 
 public class FakeShadow : MonoBehaviour
@@ -27,6 +28,7 @@ public static class PlanarShadows
             shadow = go.AddComponent<PlanarShadow>();
         }
         shadow.enabled = enable;
+        shadow.qualityLevel = level;
         return shadow;
     }
 }

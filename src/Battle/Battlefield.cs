@@ -29,10 +29,18 @@ namespace Battle
     {
         public bool m_bUnitFSMEnabled = true;
 
+        public bool m_bReplay;
+        public int m_iBattleType;
+        public int m_iMapId;
+        public bool m_bBuzhen;
+        public float m_fMapMinX;
+        public float m_fMapMaxX;
+        public float m_fSpeed;
         public ESIDE m_eMySide;
 
         public bool m_bStarted;
         public int m_iFrame;
+        public bool m_bColorAnim;
         public Color m_colorAnim;
         public List<object[]> m_formations = new List<object[]>();
 
@@ -60,6 +68,13 @@ namespace Battle
 
         public void InitBattle(bool bReplay, int iBattleType, int iMapId, bool bBuzhen, float fMapMinX, float fMapMaxX, float fSpeed, ESIDE eMySide)
         {
+            m_bReplay = bReplay;
+            m_iBattleType = iBattleType;
+            m_iMapId = iMapId;
+            m_bBuzhen = bBuzhen;
+            m_fMapMinX = fMapMinX;
+            m_fMapMaxX = fMapMaxX;
+            m_fSpeed = fSpeed;
             m_eMySide = eMySide;
         }
 
@@ -115,6 +130,9 @@ namespace Battle
 
         public void SetCastingInfo(int id, bool bCasting, float fTime)
         {
+            Warrior war = Get(id);
+            war.m_bCasting = bCasting;
+            war.m_fCastTime = fTime;
         }
 
         public void SetAssaultInfo(int id, float f1, int i2, float f3)
@@ -124,6 +142,7 @@ namespace Battle
 
         public void SetBackInfo(int id, float f1, float f2, float f3)
         {
+            Get(id).m_backInfo = new object[] { f1, f2, f3 };
         }
 
         public void SetZhanfa(int id, bool b1, int i2, string s3, float f4)
@@ -133,6 +152,7 @@ namespace Battle
 
         public void SetWarriorFadeType(int id, int type)
         {
+            Get(id).m_iFadeType = type;
         }
 
         // The warrior's commander, or null for an unknown warrior.
@@ -155,6 +175,7 @@ namespace Battle
 
         public void SetColorAnim(bool bOn, Color color)
         {
+            m_bColorAnim = bOn;
             m_colorAnim = color;
         }
 

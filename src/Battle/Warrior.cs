@@ -12,16 +12,23 @@ public class Warrior : MonoBehaviour
     const float ARROW_SPEED = 20f;
     const float ARROW_G = 9.8f;
 
+    public int m_iId;
     public ESIDE m_eSide;
     public float m_fHp;
     public float m_fMaxHp;
     public int m_iSoldierNum;
     public EMILITYPE m_eMili;
     public int m_iCommanderId;
+    public bool m_bCommander;
+    public bool m_bHero;
 
     public Warrior m_target;
     public bool m_bFocus;
+    public bool m_bCasting;
+    public float m_fCastTime;
+    public int m_iFadeType;
     public object[] m_assaultInfo;
+    public object[] m_backInfo;
     public object[] m_zhanfa;
     public bool m_bInitialized;
     public SoldireAudio m_audio;

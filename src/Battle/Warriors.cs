@@ -53,12 +53,15 @@ namespace Battle
             GameObject go = m_battlefield.AddChild(prefab);
             go.transform.position = new Vector3(x, 0, z);
             Warrior war = go.AddComponent<Warrior>();
+            war.m_iId = id;
             war.m_eSide = side;
             war.m_fHp = hp;
             war.m_fMaxHp = maxHp;
             war.m_iSoldierNum = soldierNum;
             war.m_eMili = mili;
             war.m_iCommanderId = commanderId;
+            war.m_bCommander = bCommander;
+            war.m_bHero = bHero;
             war.Init(m_battlefield, arrowId, height);
             m_warriors.Add(id, war);
         }

@@ -6,12 +6,13 @@ namespace Geometries
     /// <summary>
     /// The battle's arrow pool. Each arrow flies on a parabola under gravity g from its start to
     /// its end at a ground speed, and is dropped when it lands; a paused pool holds its arrows
-    /// where they are.
+    /// where they are. Arrows of an id take that id's UVs on the arrow texture.
     /// </summary>
     public class ArrowManager : MonoBehaviour
     {
         public class Arrow
         {
+            public int m_iId;
             public Vector3 m_start;
             public Vector3 m_end;
             public Vector3 m_pos;
@@ -41,7 +42,7 @@ namespace Geometries
         {
             Vector3 ground = end - start;
             ground.y = 0f;
-            m_arrows.Add(new Arrow { m_start = start, m_end = end, m_pos = start, m_fG = g, m_fDuration = ground.magnitude / speed });
+            m_arrows.Add(new Arrow { m_iId = id, m_start = start, m_end = end, m_pos = start, m_fG = g, m_fDuration = ground.magnitude / speed });
         }
 
         public void Pause()

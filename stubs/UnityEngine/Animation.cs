@@ -61,6 +61,8 @@ namespace UnityEngine
     {
         internal string m_name;
 
+        public float normalizedTime { get; internal set; }
+
         public bool IsName(string name)
         {
             return m_name == name;
@@ -75,7 +77,7 @@ namespace UnityEngine
 
         public void Play(string stateName, int layer, float normalizedTime)
         {
-            m_state = new AnimatorStateInfo { m_name = stateName };
+            m_state = new AnimatorStateInfo { m_name = stateName, normalizedTime = normalizedTime };
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
