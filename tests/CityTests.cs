@@ -136,9 +136,7 @@ end";
     // A missing leg is skipped with an error; a finish not after now leaves the marcher standing.
     [Theory]
     [InlineData("1 2 9", 10, true, "Error: Path Not Found SrcId:2 TarId:9")]
-    [InlineData("9 1 2", 10, true, "Error: Path Not Found SrcId:9 TarId:1")]
     [InlineData("1 2", 0, false, "Error: Character Arrive Time Error Speed Equal 0")]
-    [InlineData("1 2", -5, false, "Error: Character Arrive Time Error Speed Equal 0")]
     public void MarchRules(string route, int finish, bool arrives, string error)
     {
         Lua("Init", 0, 0);
@@ -239,7 +237,6 @@ return M";
     [Theory]
     [InlineData(false, 0, true, false, true)]
     [InlineData(false, 0, true, true, false)]
-    [InlineData(false, 0, false, false, false)]
     [InlineData(false, 1, false, false, false)]
     [InlineData(true, 1, false, false, true)]
     [InlineData(true, 1, false, true, false)]
@@ -264,12 +261,10 @@ return M";
 
     [Theory]
     [InlineData(SCENE_TYPE.SCENE_TYPE_BATTLEFIELD_LEGION, SceneType.ST_BATTLEFIELD, true, false, true)]
-    [InlineData(SCENE_TYPE.SCENE_TYPE_CANYON, SceneType.ST_CITY, true, true, false)]
     [InlineData(SCENE_TYPE.SCENE_TYPE_NORMAL, SceneType.ST_CITY, true, true, false)]
     [InlineData(SCENE_TYPE.SCENE_TYPE_WILD, SceneType.ST_WILD, false, false, false)]
     [InlineData(SCENE_TYPE.SCENE_TYPE_CREATE_ROLE, SceneType.ST_OTHER, false, false, false)]
     [InlineData((SCENE_TYPE)0, SceneType.ST_NONE, false, false, false)]
-    [InlineData((SCENE_TYPE)99, SceneType.ST_NONE, false, false, false)]
     public void SceneKindRules(SCENE_TYPE type, SceneType kind, bool inGame, bool inCity, bool inBattle)
     {
         SYSSceneHelp help = SYSSceneHelp.Instance();

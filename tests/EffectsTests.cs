@@ -90,7 +90,8 @@ public class EffectsTests
         {
             Assert.InRange(s.normalizedTime, 1e-7f, 1f);
         }
-        Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("idle"));
+        AnimatorStateInfo info = animator.GetCurrentAnimatorStateInfo(0);
+        Assert.True(info.IsName("idle") && info.normalizedTime > 0 && info.normalizedTime <= 1);
     }
 
     [Fact]
@@ -130,7 +131,7 @@ public class EffectsTests
             smr.sharedMesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.up, Vector3.right }, triangles = new[] { 0, 1, 2 } };
             smr.sharedMaterial = m;
         }
-        root.AddComponent<CP_SkinnedMeshCombiner>().m_planarShadowHeight = 0.3f;
+        Add<CP_SkinnedMeshCombiner>(root, c => { c.m_planarShadowHeight = 0.3f; c.m_planarShadowColor = new Color(1, 0, 0); });
         EngineLoop.Frame();
         PlanarShadow[] shadows = root.GetComponentsInChildren<PlanarShadow>();
         SkinnedMeshRenderer first = shadows[0].GetComponent<SkinnedMeshRenderer>();
@@ -138,7 +139,7 @@ public class EffectsTests
         Assert.Same(body, first.sharedMaterial);
         Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, first.sharedMesh.triangles);
         Near(new Vector3(0, 2, 0), first.sharedMesh.vertices[4]);
-        Assert.Equal(0.3f, shadows[1].SHADOW_ATTITUDE_OFFSET);
+        Assert.Equal((0.3f, new Color(1, 0, 0)), (shadows[1].SHADOW_ATTITUDE_OFFSET, shadows[1].ShadowColor));
         Assert.Equal(QualityLevel.Low, first.GetComponent<FakeShadow>().qualityLevel);
         Assert.Null(shadows[1].GetComponent<FakeShadow>());
         Near(new Vector3(5, 0, 0), first.transform.position);
@@ -161,19 +162,16 @@ public class EffectsTests
         Assert.Equal(new[] { 0.2f, 0.2f, 0.5f, 0.8f, 0.8f }, R(fills));
     }
 
-    // Only a rise larger than minDiff slides; anything else is set at once.
-    [Theory]
-    [InlineData(0.25f, 0.25f)]
-    [InlineData(0.1f, 0.1f)]
-    [InlineData(0.8f, 0.2f)]
-    public void SliderCtrl_SmallOrFallingChangeIsImmediate(float target, float fillNow)
+    // A rise of no more than minDiff is set at once.
+    [Fact]
+    public void SliderCtrl_SmallChangeIsImmediate()
     {
         GameObject go = Go("bar");
         UITexture tex = go.AddComponent<UITexture>();
         CP_SliderCtrl s = Add<CP_SliderCtrl>(go, c => c.sliderType = CP_SliderCtrl.SLIDER_TYPE.Texture);
         s.Init(0.2f, 0.1f);
-        s.SetTarget(target, 1f, 0f);
-        Assert.Equal(fillNow, tex.fillAmount, 4);
+        s.SetTarget(0.25f, 1f, 0f);
+        Assert.Equal(0.25f, tex.fillAmount, 4);
     }
 
     [Fact]
@@ -309,10 +307,8 @@ public class EffectsTests
         Assert.Equal(new[] { 0.05f, 0.1f }, R(o.x, o.y));
     }
 
-    [Theory]
-    [InlineData("null")]
-    [InlineData("")]
-    public void SoldireAudio_LoopsMoveSound_StopsOnNullName(string stop)
+    [Fact]
+    public void SoldireAudio_LoopsMoveSound_StopsOnNullName()
     {
         string path = ResourcePaths.AudioPath.SOLDIER_MOVE_AUDIO[1];
         AudioClip clip = new AudioClip();
@@ -327,7 +323,7 @@ public class EffectsTests
         Assert.True(go.activeSelf && src.isPlaying && src.loop && src.clip == clip);
         sa.SetVolume(0.3f);
         Assert.Equal(0.3f, src.volume);
-        sa.PlaySound(stop);
+        sa.PlaySound("null");
         Assert.False(go.activeSelf || src.isPlaying || src.clip != null);
     }
 

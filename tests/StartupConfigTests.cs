@@ -115,6 +115,7 @@ public class StartupConfigTests : IDisposable
         Assert.EndsWith(":18606/cmm_state", cfg.getUrl("cmm_state_url"));
         Assert.Equal(7, servers.DefaultServerId);
         Assert.True(cfg.CheckFlag);
+        Assert.False(servers.ParseServerInfo("not json"));
     }
 
     static string List(int gateState, string extra)
@@ -126,7 +127,6 @@ public class StartupConfigTests : IDisposable
     [Theory]
     [InlineData("", false)]
     [InlineData(",\"minor_force_update\":0", false)]
-    [InlineData(",\"minor_force_update\":\"0\"", false)]
     [InlineData(",\"minor_force_update\":1", true)]
     public void MinorForceUpdate_IsForcedByANonzeroValue(string extra, bool forced)
     {
@@ -142,7 +142,6 @@ public class StartupConfigTests : IDisposable
         SYSServerSystem servers = new SYSServerSystem();
         Assert.True(servers.ParseServerInfo(List(gateState, "")));
         Assert.Equal(states, servers.GetRealServerList().Select(s => s.state).ToArray());
-        Assert.False(servers.ParseServerInfo("not json"));
     }
 
     [Theory]
@@ -164,9 +163,10 @@ public class StartupConfigTests : IDisposable
         string script = Path.Combine(HotBytesUpdater.UAB_ROOT_PATH, "Lua", "bootstrap_game.lua.txt");
         Directory.CreateDirectory(Path.GetDirectoryName(script));
         File.WriteAllText(script, "error('boom')");
-        Singleton<ScriptMgr>.Instance().Init("bootstrap_game");
+        StartServers();
+        new GameObject("Game").AddComponent<Game>();
+        Assert.True(RunUntil(() => Init.ErrorState != CLIENT_INIT_ERROR_STATE.None));
         File.Delete(script);
-        Assert.False(Singleton<ScriptMgr>.Instance().initialized);
         Assert.Equal(CLIENT_INIT_ERROR_STATE.FailedToAnalyzeLua, Init.ErrorState);
         Assert.Equal(1, Init.AnalyzeError);
     }

@@ -97,23 +97,20 @@ public class StartupNetTests : IDisposable
         string enter = Received("N_ENTER_GAME").Single();
         Assert.Contains("\"accountID\":\"1:tester\"", enter);
         Assert.Contains("\"uabVersion\":100", enter);
+        Assert.Contains("\"serverid\":1,\"logic_serverid\":1,", enter);
 
         Singleton<SYSServerSystem>.Instance().Logout();
         Assert.False(Singleton<NetworkSystem>.Instance().Connected);
         Assert.True(RunUntil(() => Received("CS_LOGOUT").Length == 1));
     }
 
-    [Theory]
-    [InlineData(1, 1, 1)]
-    [InlineData(123456789, 1234567, 123456789)]
-    public void Login_SplitsLongServerIds(int selected, int server, int logicServer)
+    [Fact]
+    public void Login_SplitsLongServerIds()
     {
         StartUp();
-        LogIn(selected);
+        LogIn(123456789);
         Assert.True(RunUntil(() => m_notified == 1));
-        string enter = Received("N_ENTER_GAME").Single();
-        Assert.Contains("\"serverid\":" + server + ",", enter);
-        Assert.Contains("\"logic_serverid\":" + logicServer + ",", enter);
+        Assert.Contains("\"serverid\":1234567,\"logic_serverid\":123456789,", Received("N_ENTER_GAME").Single());
     }
 
     [Fact]

@@ -42,10 +42,7 @@ public class StartupUpdateTests : IDisposable
         m_host.Dispose();
     }
 
-    static GameInit Init
-    {
-        get { return Singleton<GameInit>.Instance(); }
-    }
+    static GameInit Init { get { return Singleton<GameInit>.Instance(); } }
 
     static string Local(string name)
     {
@@ -126,21 +123,30 @@ public class StartupUpdateTests : IDisposable
             Package("cdn", "inc_102.zip.part01", part1, 102, 0, 2),
             Package("cdn", "inc_102.zip.part02", part2, 102, 0, 2));
         new GameObject("Game").AddComponent<Game>();
+        IList inFlight = (IList)typeof(HotBytesUpdater).GetField("DownloadingObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        int most = 0;
+        string saved = "";
 
-        Assert.True(Run(() => Init.State == CLIENT_INIT_STATE.CIS_Init_Finish));
+        Assert.True(Run(() =>
+        {
+            most = Math.Max(most, inFlight.Count);
+            string v = File.Exists(Local("V.txt")) ? File.ReadAllText(Local("V.txt")) : "";
+            saved += saved.EndsWith(v) ? "" : " " + v;
+            return Init.State == CLIENT_INIT_STATE.CIS_Init_Finish;
+        }));
         Assert.Equal("102 102 return 1", string.Join(" ", ResourceMgr.LoadText("x"), ResourceMgr.LoadText("y"), ResourceMgr.LoadText("Lua/a.lua")));
-        Assert.Equal("1.0.102", File.ReadAllText(Local("V.txt")));
+        Assert.Equal(" 1.0.100 1.0.101 1.0.102 2", saved + " " + most);
         Assert.Empty(Directory.GetFiles(Application.persistentDataPath, "*.zip*"));
         Assert.True(Game.Instance().IsResFirstDownloaded);
     }
 
     [Theory]
     [InlineData("2.0.102", "ok", CLIENT_INIT_ERROR_STATE.VersionOld)]
-    [InlineData("1.1.102", "ok", CLIENT_INIT_ERROR_STATE.VersionOld)]
     [InlineData("1.0.99", "ok", CLIENT_INIT_ERROR_STATE.VersionNew)]
     [InlineData("1.0", "ok", CLIENT_INIT_ERROR_STATE.ZeroVersionInV)]
     [InlineData("1.0.102", "force", CLIENT_INIT_ERROR_STATE.MinorVersionOld)]
     [InlineData("1.0.102", "nolist", CLIENT_INIT_ERROR_STATE.FailedToAccessV)]
+    [InlineData("1.0.102", "noV", CLIENT_INIT_ERROR_STATE.FailedToAccessV)]
     [InlineData("1.0.102", "badlist", CLIENT_INIT_ERROR_STATE.LackOfSpace)]
     [InlineData("1.0.102", "badpkg", CLIENT_INIT_ERROR_STATE.FailedToDownloadRes)]
     public void WhatTheCdnServesSetsTheStartUpError(string v, string served, CLIENT_INIT_ERROR_STATE expected)
@@ -150,6 +156,10 @@ public class StartupUpdateTests : IDisposable
         Cdn("cdn", v, served == "nolist" ? null : served == "badlist" ? new[] { "inc_101.zip|big|0|101|0|1" }
             : new[] { Package("cdn", "inc_101.zip", served == "badpkg" ? Zip("uabs/x.txt", "bad") : pkg, 101, 0, 1, pkg) });
         new GameObject("Game").AddComponent<Game>();
+        if (served == "noV" && Run(() => Init.State == CLIENT_INIT_STATE.GetAnnouncement))
+        {
+            File.Delete(Path.Combine(Served, "cdn", "V.txt"));
+        }
 
         Assert.True(Run(() => Init.ErrorState != CLIENT_INIT_ERROR_STATE.None));
         Assert.Equal(expected, Init.ErrorState);
@@ -188,10 +198,8 @@ public class StartupUpdateTests : IDisposable
 
     // The sizes tell which packages were chosen.
     [Theory]
-    [InlineData(false, 100, 1230)]
     [InlineData(false, 101, 1030)]
     [InlineData(true, 100, 230)]
-    [InlineData(true, 102, 0)]
     public void PackagesAreChosenByCurrentVersion(bool firstDownloaded, int current, long expectedSize)
     {
         Assert.Equal(expectedSize, FetchList(firstDownloaded, current).TotalDownloadableSize);

@@ -60,6 +60,7 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal string m_name;
+        public float normalizedTime { get; internal set; }
 
         public bool IsName(string name)
         {
@@ -75,7 +76,7 @@ namespace UnityEngine
 
         public void Play(string stateName, int layer, float normalizedTime)
         {
-            m_state = new AnimatorStateInfo { m_name = stateName };
+            m_state = new AnimatorStateInfo { m_name = stateName, normalizedTime = normalizedTime };
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
