@@ -60,6 +60,7 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal string m_name;
+        public float normalizedTime { get; internal set; }
 
         public float normalizedTime { get; internal set; }
 
