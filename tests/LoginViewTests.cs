@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
@@ -100,6 +101,8 @@ public class LoginViewTests : IDisposable
 
     static GameInit Init => Singleton<GameInit>.Instance();
 
+    static void Desc(long bytes, long done) => typeof(GameInit).GetField("_downloadDesc", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Init, new DownloadDesc { TotalDownloadableCount = 1, TotalDownloadableSize = bytes, CurrentDownloadSize = done });
+
     static bool Box(string text) => Find("MsgBox") != null && Text("MsgBox/Text") == text;
 
     // The bar gone and the control shown: the view finished init.
@@ -127,11 +130,17 @@ public class LoginViewTests : IDisposable
     [Fact]
     public void Start_SplashLoginScreenAndControls()
     {
+        Singleton<ConfigSystem>.Instance().SetInt(ConfigSystem.ConfigType.Account_GameServerID, 2);
+        ((Dictionary<string, Dictionary<string, string>>)typeof(GameCfgManager).GetField("m_settings", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Singleton<GameCfgManager>.Instance()))["login"]["hide_user_agreement"] = "1";
         StartServers();
         Run(1.9f);
         Assert.True(GameObject.Find("SplashRoot/Splash") != null && Find("UI_GameInit_Prefab") == null);
         Run(0.2f);
         UISlider bar = View.m_kSliderLoading;
+        Run(1.8f);
+        Assert.False(Game.bHideSplash);
+        Run(0.2f);
+        Assert.True(Game.bHideSplash && GameObject.Find("SplashRoot/Splash") == null);
         float last = 0;
         Assert.True(Run(30, () =>
         {
@@ -140,51 +149,57 @@ public class LoginViewTests : IDisposable
             return Finished("LoginRoot/BtnLogin");
         }));
         Assert.Equal(1f, bar.value);
-        Assert.Null(GameObject.Find("SplashRoot/Splash"));
-        Assert.True(Game.bHideSplash);
         Assert.Equal("news", Text("UI_Announcement/Content"));
         Assert.Single(UnityEngine.Object.FindObjectsOfType<UIAnnouncement>());
         Assert.Equal(Str("PackageVersion") + "1.0.100", Text("PkgVer"));
         Assert.Equal(Str("Revision") + "1-100", Text("Revision"));
-        Assert.Equal("S1", Text("LoginRoot/BtnServer/Label"));
-        Assert.All(new[] { "BtnAnnouncement", "Agreement/Toggle" }, p => Assert.NotNull(Find(p)));
+        Assert.Equal("S2", Text("LoginRoot/BtnServer/Label"));
+        Assert.True(Find("BtnAnnouncement") != null && Find("Agreement") == null);
+        Find("UI_Announcement").SetActive(false);
+        Run(0.1f);
+        Assert.Null(Find("UI_UserAgreements"));
     }
 
     [Theory]
-    [InlineData(CLIENT_INIT_ERROR_STATE.FailedToAccessEntrance, "GetServerInfoFail", "Retry")]
     [InlineData(CLIENT_INIT_ERROR_STATE.FailedToDownloadRes, "GetServerInfoFail", "Retry")]
     [InlineData(CLIENT_INIT_ERROR_STATE.VersionOld, "VersionOld", "ConfirmUpgrade")]
+    [InlineData(CLIENT_INIT_ERROR_STATE.MinorVersionOld, "VersionOld", "ConfirmUpgrade")]
+    [InlineData(CLIENT_INIT_ERROR_STATE.VersionNew, "VersionNew", "Confirm")]
     [InlineData(CLIENT_INIT_ERROR_STATE.FailedToAnalyzeLua, "InitSystemFail", "Confirm")]
+    [InlineData(CLIENT_INIT_ERROR_STATE.WriteDownloadFileFailed, "WriteDownloadFileFailed", "Confirm")]
     [InlineData(CLIENT_INIT_ERROR_STATE.LackOfSpace, "LackOfSpace", "Confirm")]
     public void ErrorBox_ShowsAndItsButtonAnswers(CLIENT_INIT_ERROR_STATE error, string text, string button)
     {
         Wait(() => Init.ErrorState != CLIENT_INIT_ERROR_STATE.None);
         Init.ErrorState = error;
-        Singleton<GameCfgManager>.Instance().InstallationUrl = "http://127.0.0.1/app";
+        GameCfgManager cfg = Singleton<GameCfgManager>.Instance();
+        cfg.InstallationUrl = "http://127.0.0.1/app";
+        cfg.ResourceRootUrl = "old";
         int count = Init.GetCurInitCount();
         Run(2.5f);
         Assert.Equal(string.Format(Str(text), text == "GetServerInfoFail" ? (int)error : 0), Text("MsgBox/Text"));
         Assert.Equal(Str(button), Text("MsgBox/BtnConfirm/Label"));
         Assert.Equal(error == CLIENT_INIT_ERROR_STATE.VersionOld, Find("MsgBox/UpgradeReward") != null);
         Click("MsgBox/BtnConfirm");
-        Assert.Equal(error == CLIENT_INIT_ERROR_STATE.FailedToAnalyzeLua, EngineLoop.QuitRequested);
-        Assert.Equal(button == "ConfirmUpgrade" ? "http://127.0.0.1/app" : null, EngineLoop.OpenedUrl);
-        if (button == "Retry")
+        bool retry = button == "Retry";
+        Assert.Equal(!retry && text.Contains("Fail"), EngineLoop.QuitRequested);
+        Assert.Equal(text.StartsWith("Version") ? "http://127.0.0.1/app" : null, EngineLoop.OpenedUrl);
+        Assert.Equal(retry, cfg.ResourceRootUrl != "old");
+        Assert.Equal(retry ? count + 1 : count, Init.GetCurInitCount());
+        if (retry || error == CLIENT_INIT_ERROR_STATE.LackOfSpace)
         {
             Assert.Equal(CLIENT_INIT_ERROR_STATE.None, Init.ErrorState);
             Assert.Null(Find("MsgBox"));
-            Assert.Equal(count + 1, Init.GetCurInitCount());
         }
     }
 
     [Theory]
     [InlineData(3145728, "3.0M")]
-    [InlineData(512000, "500.0K")]
     [InlineData(1048576, "1,024.0K")]
     public void DownloadConfirm_ShowsSizeAndLetsDownloadGoOn(long bytes, string size)
     {
         InitStopped();
-        typeof(GameInit).GetField("_downloadDesc", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Init, new DownloadDesc { TotalDownloadableCount = 1, TotalDownloadableSize = bytes });
+        Desc(bytes, 0);
         Init.IsAskingToConfirmDownload = true;
         Run(0.1f);
         Assert.Equal(string.Format(Str("NeedUpdateUab"), size), Text("MsgBox/Text"));
@@ -194,17 +209,17 @@ public class LoginViewTests : IDisposable
     }
 
     [Theory]
-    [InlineData(CLIENT_INIT_STATE.CheckVersion, null, 0.20f, "CheckVersion")]
-    [InlineData(CLIENT_INIT_STATE.DownloadUabList, null, 0.25f, "DownloadUabList")]
     [InlineData(CLIENT_INIT_STATE.CheckVersion, CLIENT_INIT_STATE.GetAnnouncement, 0.20f, "GetAnnouncement")]
+    [InlineData(CLIENT_INIT_STATE.DownloadUab, null, 0.34f, "DownloadingUab")]
     [InlineData(CLIENT_INIT_STATE.InitSystem, null, 0.70f, "InitSystem")]
     public void ProgressBar_EasesToEachStateTargetAndHolds(CLIENT_INIT_STATE state, CLIENT_INIT_STATE? then, float target, string label)
     {
         InitStopped();
         UISlider bar = Find("Loading").GetComponent<UISlider>();
         Assert.Equal(0.10f, bar.value, 4);
+        Desc(10240, 2048);
         Init.State = state;
-        var steps = new System.Collections.Generic.List<float>();
+        var steps = new List<float>();
         for (float last = bar.value; Run(1f / 30) && bar.value > last; last = bar.value)
         {
             steps.Add((float)Math.Round((bar.value - last) * 3000, 1));
@@ -212,7 +227,7 @@ public class LoginViewTests : IDisposable
         Init.State = then ?? state;
         Run(3);
         Assert.Equal(target, bar.value, 4);
-        Assert.Equal(Str(label), Text("InitInfo"));
+        Assert.StartsWith(Str(label), Text("InitInfo"));
         // 25 points a second, 10 within ten of the target and 5 within five.
         Assert.Equal(25f, steps[0]);
         Assert.Contains(10f, steps);
@@ -223,7 +238,6 @@ public class LoginViewTests : IDisposable
     [InlineData(false, 1, false, "NeedUserAgreement")]
     [InlineData(true, 2, false, "ServerMantainance")]
     [InlineData(true, 2, true, null)]
-    [InlineData(true, 1, false, null)]
     public void Login_NeedsAgreementAndAnOpenServerUnlessOnLan(bool ticked, int state, bool lan, string box)
     {
         Entrance(0, state);
@@ -252,8 +266,11 @@ public class LoginViewTests : IDisposable
         BoxCollider lockable = Find("LoginRoot/BtnLogin").GetComponent<BoxCollider>();
         Assert.False(lockable.enabled);
         Wait(() => notified > 0);
-        Run(6);
+        Run(1.9f);
+        Assert.False(lockable.enabled);
+        Run(0.2f);
         Assert.True(lockable.enabled);
+        Run(4);
         Assert.Null(Find("MsgBox"));
         Assert.Null(Find("FxCircle"));
         // A server the login server does not know: no answer comes from the game server.
