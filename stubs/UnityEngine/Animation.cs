@@ -62,8 +62,6 @@ namespace UnityEngine
         internal string m_name;
         public float normalizedTime { get; internal set; }
 
-        public float normalizedTime { get; internal set; }
-
         public bool IsName(string name)
         {
             return m_name == name;
