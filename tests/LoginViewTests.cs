@@ -137,6 +137,7 @@ public class LoginViewTests : IDisposable
         Assert.True(GameObject.Find("SplashRoot/Splash") != null && Find("UI_GameInit_Prefab") == null);
         Run(0.2f);
         UISlider bar = View.m_kSliderLoading;
+        Wait(() => Singleton<SYSServerSystem>.Instance().AnnouncementContent != null);
         Run(1.8f);
         Assert.False(Game.bHideSplash);
         Run(0.2f);
