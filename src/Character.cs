@@ -14,6 +14,12 @@ public class Character : MonoBehaviour {
         // Reads the current material properties so later colour changes keep the other values.
         gameObject.GetComponentInChildren<SkinnedMeshRenderer>().GetPropertyBlock(_pMaterialPropBlock);
     }
+
+    // Put back in the pool or destroyed: the route ends here, with its path lines.
+    public void OnDisable()
+    {
+        _pPathCom.Clear();
+    }
     #endregion
 
     public void SetAttributes(long iGUID, Color cColor, int curTime, int startTime, int endTime, int iAction, Vector3 pos, float fScale)

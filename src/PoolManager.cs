@@ -25,8 +25,9 @@ namespace XEngine
     }
 
     /// <summary>
-    /// Named pools of copies of a prefab from Resources. Copies stay in the scene: showing and
-    /// hiding them is left to the option's callbacks.
+    /// Named pools of copies of a prefab from Resources. A copy put back is made inactive, so its
+    /// scripts are not updated until it is taken out again; showing and hiding it is left to the
+    /// option's callbacks.
     /// </summary>
     public class PoolManager : Singleton<PoolManager>
     {
@@ -77,6 +78,7 @@ namespace XEngine
             go.transform.parent = parent;
             go.transform.position = pos;
             go.transform.rotation = rot;
+            go.SetActive(true);
             pool.m_option.onSpawn(go);
             return go;
         }
@@ -87,6 +89,7 @@ namespace XEngine
             if (m_pools.TryGetValue(strName, out pool))
             {
                 pool.m_option.onDespawn(go);
+                go.SetActive(false);
                 pool.m_free.Add(go);
             }
         }

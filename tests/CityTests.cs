@@ -102,22 +102,36 @@ end";
         Assert.True(first == null && second == null);
     }
 
+    // A marcher put back mid-route stops there, its path lines go and the script hears nothing of it.
     [Fact]
     public void MarcherWalksTheRouteAndTellsTheScript()
     {
         Lua("Init", 1, 0);
         var go = (GameObject)Lua("Create", 7);
         Lua("March", 7, 100, 110, "1 2 3");
+        var put = (GameObject)Lua("Create", 6);
+        Lua("March", 6, 0, 5, "2 3");
         Time.timeScale = 0f;
 
-        Frames(9f);
+        Frames(1f);
+        Lua("Delete", 6);
+        Vector3 stop = put.transform.position;
+        Frames(8f);
         Assert.Equal("", Lua("Calls"));
+        Assert.Equal(stop, put.transform.position);
+        Assert.Equal(4, GameObject.FindObjectsOfType<MeshFilter>().Length);
         Assert.NotNull(GameObject.Find("PathLine"));
         Frames(3f);
         Assert.Equal("system_misc.on_character_arrived 7", Lua("Calls"));
         Assert.True(Vector3.Distance(go.transform.position, new Vector3(20, 0, 30)) < 1f);
         Assert.True(Hidden(go));
         Assert.Null(CharacterManager.Instance().GetCharacter(7));
+        Assert.Null(GameObject.Find("PathLine"));
+
+        Lua("Create", 5);
+        Lua("March", 5, 0, 5, "2 3");
+        Frames(1f);
+        CharacterManager.Instance().Clear();
         Assert.Null(GameObject.Find("PathLine"));
     }
 
