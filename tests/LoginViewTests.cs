@@ -326,32 +326,23 @@ public class LoginViewTests : IDisposable
     }
 
     [Fact]
-    public void Escape_ClosesAnnouncementThenServerListThenAgreementThenAsksLua()
+    public void Escape_ClosesAnnouncementThenServerListThenAgreementThenQuits()
     {
-        string boot = Path.Combine(HotBytesUpdater.UAB_ROOT_PATH, "Lua/bootstrap_game.lua.txt");
-        Directory.CreateDirectory(Path.GetDirectoryName(boot));
-        File.WriteAllText(boot, "quits = 0 function confirm_quit() quits = quits + 1 end function quit_count() return quits end");
-        try
+        Started();
+        Click("BtnAnnouncement");
+        Click("LoginRoot/BtnServer");
+        Click("Agreement/BtnAgreement");
+        foreach (string window in new[] { "UI_Announcement", "UI_Select_Server", "UI_UserAgreements" })
         {
-            Started();
-            Click("BtnAnnouncement");
-            Click("LoginRoot/BtnServer");
-            Click("Agreement/BtnAgreement");
-            foreach (string window in new[] { "UI_Announcement", "UI_Select_Server", "UI_UserAgreements" })
-            {
-                Assert.NotNull(Find(window));
-                EngineLoop.KeyUp(KeyCode.Escape);
-                Run(0.1f);
-                Assert.Null(Find(window));
-            }
+            Assert.NotNull(Find(window));
             EngineLoop.KeyUp(KeyCode.Escape);
             Run(0.1f);
-            Assert.Equal(1L, Convert.ToInt64(Singleton<ScriptMgr>.Instance().CallLua("quit_count")[0]));
+            Assert.Null(Find(window));
         }
-        finally
-        {
-            File.Delete(boot);
-        }
+        Assert.False(EngineLoop.QuitRequested);
+        EngineLoop.KeyUp(KeyCode.Escape);
+        Run(0.1f);
+        Assert.True(EngineLoop.QuitRequested);
     }
 
     [Fact]
