@@ -553,6 +553,11 @@ public class GameInit : Singleton<GameInit>
         {
             if (!_isAssetExtracted)
             {
+                // A failed unpack never sets the flag; it reports through ErrorState instead.
+                if (ErrorState == CLIENT_INIT_ERROR_STATE.WriteDownloadFileFailed)
+                {
+                    yield break;
+                }
                 yield return null;
             }
             else
@@ -569,7 +574,7 @@ public class GameInit : Singleton<GameInit>
 
         while (!Singleton<SdkInterface>.Instance().Data.IsSdkInited)
         {
-            yield break;
+            yield return 0;
         }
     }
 

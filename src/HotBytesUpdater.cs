@@ -290,12 +290,14 @@ public class HotBytesUpdater
     /// <returns>The hot bytes.</returns>
     private IEnumerator _DownloadHotBytes()
     {
-        CurrentDownloadSize = 0;
-        DownloadedCount = 0;
-        DownloadedSize = 0;
         _currentDownloading = 0;
         foreach (HotBytesItem hotBytes in _downloadableList)
         {
+            // Packages already on disk were counted as downloaded when the list was chosen.
+            if (hotBytes.IsDownloaded)
+            {
+                continue;
+            }
             // Caps parallel downloads at MAX_DOWNLOAD_COUNT; a slot is freed when a _Download
             // coroutine succeeds.
             while (_currentDownloading >= MAX_DOWNLOAD_COUNT)
@@ -350,12 +352,13 @@ public class HotBytesUpdater
                     _UnpackAsync(_CombineInside(_downloadPath, hotBytes.Name));
                     while (true)
                     {
-                        // The unpack thread reports failure only through this flag. The loop keeps
-                        // waiting for _unpacked and repeats the error report on every frame.
+                        // The unpack thread reports failure only through this flag; the failure is
+                        // reported once and processing stops.
                         if (_caughtUnpackingException)
                         {
                             Singleton<GameInit>.Instance().ErrorState = CLIENT_INIT_ERROR_STATE.WriteDownloadFileFailed;
                             Singleton<GameInit>.Instance().SendGameInitLog(EClientDetailLogType.DecompressUab, beforeExecuteTime, false, "1");
+                            yield break;
                         }
                         if (_unpacked)
                         {
@@ -366,14 +369,15 @@ public class HotBytesUpdater
                 }
                 else // sliced.
                 {
+                    FileStream srcFileStream = null, dstFileStream = null;
                     try
                     {
                         string sourceFilePath = _CombineInside(_downloadPath, hotBytes.Name);
                         // part files.
-                        FileStream srcFileStream = new FileStream(sourceFilePath, FileMode.Open);
+                        srcFileStream = new FileStream(sourceFilePath, FileMode.Open);
 
                         // composited file.
-                        FileStream dstFileStream = new FileStream(Path.ChangeExtension(sourceFilePath, null), FileMode.OpenOrCreate);
+                        dstFileStream = new FileStream(Path.ChangeExtension(sourceFilePath, null), FileMode.OpenOrCreate);
 
                         int read = 0;
                         while (true)
@@ -402,6 +406,13 @@ public class HotBytesUpdater
                         Singleton<GameInit>.Instance().SendGameInitLog(EClientDetailLogType.DecompressUab, beforeExecuteTime, false, "0");
                         Error = "merge res file failed. message as: " + excp.Message;
 					    Debug.LogError(Error);
+                        // An incomplete combined file is not unpacked.
+                        yield break;
+                    }
+                    finally
+                    {
+                        srcFileStream?.Close();
+                        dstFileStream?.Close();
                     }
 
                     ++partIndex;
@@ -418,6 +429,7 @@ public class HotBytesUpdater
                             {
                                 Singleton<GameInit>.Instance().ErrorState = CLIENT_INIT_ERROR_STATE.WriteDownloadFileFailed;
                                 Singleton<GameInit>.Instance().SendGameInitLog(EClientDetailLogType.DecompressUab, beforeExecuteTime, false, "1");
+                                yield break;
                             }
                             if (_unpacked)
                             {
@@ -579,11 +591,11 @@ public class HotBytesUpdater
                     continue;
                 }
                 GameVersion gameVersion = new GameVersion(_hotBytesInfo.HotBytesList[i].VersionCode);
-                // A full package is taken only if neither its major nor its minor part is above
-                // the current version's. Note the two checks are independent, not a lexical
-                // comparison.
+                // A full package is taken only if its major.minor is not above the current
+                // version's.
                 if (gameVersion.MajorVersion > Singleton<GameInit>.Instance().CurrentVersion.MajorVersion
-                    || gameVersion.MinorVersion > Singleton<GameInit>.Instance().CurrentVersion.MinorVersion)
+                    || gameVersion.MajorVersion == Singleton<GameInit>.Instance().CurrentVersion.MajorVersion
+                    && gameVersion.MinorVersion > Singleton<GameInit>.Instance().CurrentVersion.MinorVersion)
                 {
                     continue;
                 }

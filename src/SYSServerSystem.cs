@@ -94,13 +94,10 @@ public class SYSServerSystem : Singleton<SYSServerSystem>
 
     public bool ParseServerInfo(string strInfo)
     {
-        serverInfo.Clear();
-
         Debug.Log(String.Format("ParseServerInfo: {0}", strInfo));
 
-        // This is an alias, not a copy: the list was cleared above, so a parse failure leaves it
-        // partly filled.
-        var newServerInfo = serverInfo;
+        // The list and the connection are replaced only once the whole reply has parsed.
+        var newServerInfo = new Dictionary<int, OneServerInfo>();
 
         // A string that does not decode to an object gives null here, and the first index inside
         // the try then throws, so the method returns false.
@@ -115,7 +112,6 @@ public class SYSServerSystem : Singleton<SYSServerSystem>
             // string.
             var port = Convert.ToInt32((double)cmmServer["Port"]);
             var state = Convert.ToInt32((double)cmmServer["State"]);
-            connInfo.Set(ip, port, state);
             var servers = json["GameServer"] as ArrayList;
 
             // 更新服务器列表
@@ -237,6 +233,8 @@ public class SYSServerSystem : Singleton<SYSServerSystem>
                 }
             }
 
+            connInfo.Set(ip, port, state);
+            serverInfo = newServerInfo;
             // Version counts successful parses only; a throw above skips this line.
             ++Version;
 

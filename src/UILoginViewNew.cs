@@ -332,7 +332,7 @@ public class UILoginViewNew : MonoBehaviour
             // 1024: 3,145,728 bytes is 3072K, which displays as "3.0M", while 512,000 bytes
             // displays as "500.0K".
             var totalNeetToDownload = Singleton<GameInit>.Instance().GetDownloadDesc().TotalDownloadableSize - Singleton<GameInit>.Instance().GetDownloadDesc().CurrentDownloadSize;
-            string size_mark = totalNeetToDownload / 1024 > 1024 ? "M" : "K";
+            string size_mark = totalNeetToDownload * 1.0 / 1024 > 1024 ? "M" : "K";
             // Uses the same threshold as the unit choice above, so the number and its suffix
             // always agree.
             double total_size = totalNeetToDownload * 1.0 / 1024 > 1024 ? totalNeetToDownload * 1.0 / 1024 / 1024 : totalNeetToDownload * 1.0 / 1024;
@@ -690,6 +690,8 @@ public class UILoginViewNew : MonoBehaviour
 
     void OnClickServerList(GameObject go)
     {
+        // The list also closes itself (a pick, its close button), so its shown state is read here.
+        m_bShowServerList = m_kSelectServer != null && m_kSelectServer.activeSelf;
         _SetShowServerList(!m_bShowServerList);
     }
 

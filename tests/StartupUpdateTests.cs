@@ -182,6 +182,22 @@ public class StartupUpdateTests : IDisposable
         Assert.Equal("101", ResourceMgr.LoadText("x"));
     }
 
+    [Fact]
+    public void APackageThatFailsToUnpackIsReportedOnce()
+    {
+        Cdn("cdn", "1.0.102", Package("cdn", "inc_101.zip", new byte[] { 1, 2, 3 }, 101));
+        new GameObject("Game").AddComponent<Game>();
+        Assert.True(Run(() => Init.ErrorState != CLIENT_INIT_ERROR_STATE.None));
+        Assert.Equal(CLIENT_INIT_ERROR_STATE.WriteDownloadFileFailed, Init.ErrorState);
+
+        Init.ErrorState = CLIENT_INIT_ERROR_STATE.None;
+        for (int i = 0; i < 10; i++)
+        {
+            EngineLoop.Frame();
+        }
+        Assert.Equal(CLIENT_INIT_ERROR_STATE.None, Init.ErrorState);
+    }
+
     static readonly string[] List = { "full_100.zip|1000|a|100|1|1", "inc_101.zip|200|b|101|0|1", "inc_102.zip|30|c|102|0|1" };
 
     static HotBytesUpdater FetchList(bool firstDownloaded, int current)
@@ -216,6 +232,10 @@ public class StartupUpdateTests : IDisposable
         Assert.Equal("1.0.100", File.ReadAllText(Local("V.txt")));
         Assert.Equal(2, updater.TotalDownloadableCount);
         Assert.Equal(1, updater.DownloadedCount);
+        updater.DownloadHotBytes();
+        Assert.Equal(1, updater.DownloadedCount);
+        // Only inc_101 is fetched; it is not served, and its failure ends the fetch.
+        Assert.True(Run(() => Init.ErrorState == CLIENT_INIT_ERROR_STATE.FailedToDownloadRes));
     }
 
     [Fact]
