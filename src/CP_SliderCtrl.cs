@@ -68,7 +68,7 @@ class CP_SliderCtrl: MonoBehaviour{
 	{
 
 		//差距大才滑动
-		if((targetPrecent - cur) / threshold > 1.0f)
+		if(Mathf.Abs(targetPrecent - cur) / threshold > 1.0f)
 		{
 			this.target = targetPrecent;
 

@@ -85,8 +85,13 @@ public class CP_UniqueResourceLoader : MonoBehaviour
 				else
 				{
 					// Remaining users still hold the clone, so it is moved back under this
-					// loader's node settings rather than destroyed.
+					// loader's node settings rather than destroyed, or out to the root when that
+					// node lies inside this loader's own object.
 					this.Reset(cloneGo);
+					if(cloneGo.transform.IsChildOf(transform))
+					{
+						cloneGo.transform.parent = null;
+					}
 				}
 			}
 		}

@@ -27,6 +27,7 @@ public class Character : MonoBehaviour {
 		_iGUID = iGUID;
 		_curTime = curTime;
         _cColor = cColor;
+        _ColorChanged(cColor);
         _startTime = startTime;
         _endTime = endTime;
         _actionType = iAction;
@@ -181,8 +182,8 @@ public class Character : MonoBehaviour {
 		{
             Clear();
             _CalcPath();
-            // Throws if no path was found, e.g. fewer than two targets or all lookups failed.
-            _tarPath = _arPath.Dequeue();
+            // No path found (fewer than two targets, or every lookup failed) leaves nothing to walk.
+            _tarPath = _arPath.Count > 0 ? _arPath.Dequeue() : null;
             _tarNodeIndex = 0;
 		}
 		public float GetDistance()

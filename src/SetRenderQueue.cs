@@ -14,11 +14,14 @@ public class SetRenderQueue : RenderQueueSetter
 
     void OnDestroy()
     {
+        mMtls.ForEach(Destroy);
         mMtls.Clear();
     }
 
     void _CollectMaterials()
     {
+        // The earlier copies are the shared materials copied below; they go once replaced.
+        List<Material> oldMtls = new List<Material>(mMtls);
         mMtls.Clear();
         Renderer[] renderers = GetComponentsInChildren<Renderer>(true); //include inactive objects
         if ( renderers != null && renderers.Length > 0 )
@@ -42,6 +45,7 @@ public class SetRenderQueue : RenderQueueSetter
                 }
             }
         }
+        oldMtls.ForEach(Destroy);
     }
 
     public override void ResetData()

@@ -147,10 +147,12 @@ end";
         Assert.True(go.GetComponent<Animator>().enabled);
     }
 
-    // A missing leg is skipped with an error; a finish not after now leaves the marcher standing.
+    // A missing leg is skipped with an error; a finish not after now, or no leg at all, leaves the
+    // marcher standing.
     [Theory]
     [InlineData("1 2 9", 10, true, "Error: Path Not Found SrcId:2 TarId:9")]
     [InlineData("1 2", 0, false, "Error: Character Arrive Time Error Speed Equal 0")]
+    [InlineData("1 9", 10, false, "Error: Path Not Found SrcId:1 TarId:9")]
     public void MarchRules(string route, int finish, bool arrives, string error)
     {
         Lua("Init", 0, 0);

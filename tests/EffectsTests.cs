@@ -203,6 +203,11 @@ public class EffectsTests
         Transform clone = b.transform.GetChild(0);
         Assert.Equal(0, a.transform.childCount);
         Near(new Vector3(0, 6, 0), clone.position);
+        GameObject c = Go("lc");
+        CP_UniqueResourceLoader lc = Add<CP_UniqueResourceLoader>(c, l => { l.mUnique.proto = proto; l.mUnique.parent = Go("node", c).transform; });
+        UnityEngine.Object.Destroy(lc);
+        UnityEngine.Object.Destroy(c);
+        Assert.True(clone.gameObject);
         UnityEngine.Object.Destroy(la);
         Near(new Vector3(11, 1, 1), clone.position);
         UnityEngine.Object.Destroy(lb);
@@ -286,9 +291,14 @@ public class EffectsTests
         Assert.Equal(3002, r1.sharedMaterial.renderQueue);
         Assert.NotSame(r1.sharedMaterial, r2.sharedMaterial);
         Assert.Equal(2000, shared.renderQueue);
+        Material first = r1.sharedMaterial;
         q.mBaseRenderQueue = 2500;
         q.ResetData();
         Assert.Equal(2502, r2.sharedMaterial.renderQueue);
+        Assert.False(first);
+        first = r2.sharedMaterial;
+        UnityEngine.Object.Destroy(go);
+        Assert.False(first);
     }
 
     [Fact]

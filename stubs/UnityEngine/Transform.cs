@@ -73,6 +73,12 @@ namespace UnityEngine
             return m_children[index];
         }
 
+        // True for the given transform itself or anything under it.
+        public bool IsChildOf(Transform parent)
+        {
+            return this == parent || (m_parent != null && m_parent.IsChildOf(parent));
+        }
+
         // A name with '/' is a path down through children.
         public Transform Find(string name)
         {

@@ -12,6 +12,7 @@ namespace UnityEngine
         public static float Tan(float f) { return (float)Math.Tan(f); }
         public static float Atan(float f) { return (float)Math.Atan(f); }
         public static float Max(float a, float b) { return a > b ? a : b; }
+        public static float Abs(float f) { return Math.Abs(f); }
         public static int FloorToInt(float f) { return (int)Math.Floor(f); }
 
         public static float Clamp(float value, float min, float max)
