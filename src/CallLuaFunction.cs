@@ -20,6 +20,7 @@ public class CallLuaFunction : MonoBehaviour
       // results[0].
       object[] results = func.Call(new object[]{ "I called a lua function!" });
       print(results[0]);
+      lua.Dispose();
 	}
 	
 	// Update is called once per frame

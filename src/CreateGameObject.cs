@@ -16,6 +16,7 @@ public class CreateGameObject : MonoBehaviour
         // The script runs once per Start, so every enabled instance creates another NewObj with a
         // ParticleSystem.
         lua.DoString(script);
+        lua.Dispose();
 	}
 	
 	// Update is called once per frame

@@ -11,6 +11,7 @@ public class ScriptsFromFile : MonoBehaviour
         LuaState lua = new LuaState();
         // scriptFile must be assigned in the Inspector; its whole text runs once.
         lua.DoString(scriptFile.text);
+        lua.Dispose();
 	}
 	
 	// Update is called once per frame

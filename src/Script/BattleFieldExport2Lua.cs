@@ -817,7 +817,7 @@ namespace Script
             return 1;
         }
 
-        [MonoPInvokeCallback(typeof(LuaFunction))]
+        [MonoPInvokeCallback(typeof(LuaCSFunction))]
         static public int SetGroupPosition(IntPtr L)
         {
             ObjectTranslator translator = ObjectTranslator.FromState(L);
@@ -848,7 +848,7 @@ namespace Script
             return 0;
         }
 
-        [MonoPInvokeCallback(typeof(LuaFunction))]
+        [MonoPInvokeCallback(typeof(LuaCSFunction))]
         static public int SetGroupUIPosition(IntPtr L)
         {
             ObjectTranslator translator = ObjectTranslator.FromState(L);
@@ -873,7 +873,7 @@ namespace Script
             return 0;
         }
 
-        [MonoPInvokeCallback(typeof(LuaFunction))]
+        [MonoPInvokeCallback(typeof(LuaCSFunction))]
         static public int SetUnitFSMEnabled(IntPtr L)
         {
             Battlefield battlefield = Game.Instance().GetBattlefield();
