@@ -34,8 +34,7 @@ public class ArrowAnimEvent : MonoBehaviour
         }
 
         Vector3 cur_pos = transform.position + m_height;
-        int num = m_end_positions.Count;
-        for (int i = 0, cnt = num; i < cnt; i++)
+        for (int i = 0, cnt = m_end_positions.Count; i < cnt; i++)
         {
             // Each target gets GetArrowCount() arrows, so the total is targets times arrow count.
             // The count is queried again on every pass.

@@ -98,10 +98,7 @@ public class Character : MonoBehaviour {
 	{
         // Deleting returns this object to the pool before the script is told of the arrival.
         CharacterManager.Instance().DeleteCharacter(_iGUID);
-        {
-            var lua = ScriptMgr.Instance();
-            lua.CallLua("CallSystem", "system_misc", "on_character_arrived", _iGUID);
-        }
+        ScriptMgr.Instance().CallLua("CallSystem", "system_misc", "on_character_arrived", _iGUID);
     }
 
 	private void _CalcSpeed()
@@ -222,9 +219,9 @@ public class Character : MonoBehaviour {
 		}
 		public void Clear()
 		{
-			foreach (var PiPath in _arPathLineGem)
+			foreach (var line in _arPathLineGem)
 			{
-                PiPath.DestroyLine();
+                line.DestroyLine();
             }
 
 			_arPathLineGem.Clear();
@@ -283,7 +280,7 @@ public class Character : MonoBehaviour {
 			}
 			Vector3 tar = _tarPath.GetNode(_tarNodeIndex);
 			Vector3 pos = _pCharacter.GetPos();
-            Vector3 cur = _pCharacter.GetForward();
+            Vector3 forward = _pCharacter.GetForward();
             pos.y = 0;
             tar.y = 0;
 			Vector3 dir = (tar - pos).normalized;
@@ -294,7 +291,7 @@ public class Character : MonoBehaviour {
             }
             // Close within 0.2 units, or the target now lies behind the heading, counts as arrival
             // so a fast step cannot orbit the node.
-            if (Vector3.Distance(pos, tar) <= 0.2f || Vector3.Dot(dir, cur) < 0)
+            if (Vector3.Distance(pos, tar) <= 0.2f || Vector3.Dot(dir, forward) < 0)
             {
                 return true;
 			}

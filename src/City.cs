@@ -23,8 +23,8 @@ using LuaInterface;
         //LuaFunction
         private LuaFunction m_awakeFunc;
         private LuaFunction m_startFunc;
-        private LuaFunction m_beCameInVisibleFunc;
-        private LuaFunction m_beCameVisibleFunc;
+        private LuaFunction m_becameInvisibleFunc;
+        private LuaFunction m_becameVisibleFunc;
         private LuaFunction m_destroyFunc;
         private LuaFunction m_onEnableFunc;
         private LuaFunction m_onDisableFunc;
@@ -51,14 +51,14 @@ using LuaInterface;
 
         void OnBecameInvisible()
         {
-            if (m_beCameInVisibleFunc != null)
-                m_beCameInVisibleFunc.Call(gameObject);
+            if (m_becameInvisibleFunc != null)
+                m_becameInvisibleFunc.Call(gameObject);
         }
 
         void OnBecameVisible()
         {
-            if (m_beCameVisibleFunc != null)
-                m_beCameVisibleFunc.Call(gameObject);
+            if (m_becameVisibleFunc != null)
+                m_becameVisibleFunc.Call(gameObject);
         }
 
         void OnEnable()
@@ -107,8 +107,8 @@ using LuaInterface;
             m_scriptAdapter.Get("OnDestroy", out m_destroyFunc);
             m_scriptAdapter.Get("OnEnable", out m_onEnableFunc);
             m_scriptAdapter.Get("OnDisable", out m_onDisableFunc);
-            m_scriptAdapter.Get("OnBecameInvisible", out m_beCameInVisibleFunc);
-            m_scriptAdapter.Get("OnBecameVisible", out m_beCameVisibleFunc);
+            m_scriptAdapter.Get("OnBecameInvisible", out m_becameInvisibleFunc);
+            m_scriptAdapter.Get("OnBecameVisible", out m_becameVisibleFunc);
 
             if (m_awakeFunc != null)
                 m_awakeFunc.Call(gameObject, iId);
@@ -131,10 +131,10 @@ using LuaInterface;
                 m_onEnableFunc.Dispose();
             if (m_onDisableFunc != null)
                 m_onDisableFunc.Dispose();
-            if (m_beCameInVisibleFunc != null)
-                m_beCameInVisibleFunc.Dispose();
-            if (m_beCameVisibleFunc != null)
-                m_beCameVisibleFunc.Dispose();
+            if (m_becameInvisibleFunc != null)
+                m_becameInvisibleFunc.Dispose();
+            if (m_becameVisibleFunc != null)
+                m_becameVisibleFunc.Dispose();
         }
     }
 

@@ -1,12 +1,12 @@
 using UnityEngine;
 
 public class Delay : MonoBehaviour {
-	private bool isDelayActive = false;
+	private bool delayElapsed = false;
 	public float delayTime = 1f; 
 	
 	void OnEnable()
 	{
-		if (!isDelayActive)
+		if (!delayElapsed)
 		{
 			gameObject.SetActiveRecursively(false);
 			Invoke("DelayFunc",delayTime);
@@ -15,9 +15,9 @@ public class Delay : MonoBehaviour {
 	
 	void OnDisable()
 	{
-		if (isDelayActive)
+		if (delayElapsed)
 		{
-			isDelayActive = false;
+			delayElapsed = false;
 		}
 	}
 	
@@ -25,7 +25,7 @@ public class Delay : MonoBehaviour {
 	{
 		// The flag is set before activating, so the OnEnable this triggers doesn't start the delay
 		// again.
-		isDelayActive = true;
+		delayElapsed = true;
 		gameObject.SetActiveRecursively(true);
 	}
 	

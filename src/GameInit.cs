@@ -419,15 +419,15 @@ public class GameInit : Singleton<GameInit>
         // in 2 s gives 500/s. With 8000 remaining that is 16 s, under 20, so nothing happens; at
         // 250/s it is 32 s and StartGame runs.
         long lDownloadSize = _downloadDesc.CurrentDownloadSize;
-        long lTotalDownloadSize = _downloadDesc.TotalDownloadableSize - _downloadDesc.CurrentDownloadSize;
+        long lRemainingDownloadSize = _downloadDesc.TotalDownloadableSize - _downloadDesc.CurrentDownloadSize;
 
         yield return new WaitForSeconds(TEST_NETWORK_SPPED_TIME);
 
-        if (State == CLIENT_INIT_STATE.DownloadUab && lTotalDownloadSize > 0)
+        if (State == CLIENT_INIT_STATE.DownloadUab && lRemainingDownloadSize > 0)
         {
             double dbSpeed = ((double)_hotBytesUpdater.CurrentDownloadSize - lDownloadSize) / TEST_NETWORK_SPPED_TIME;
             // Zero speed counts as exactly the tolerance, so a stalled download always triggers.
-            double dbTime = dbSpeed == 0 ? DOWNLOAD_TOLERATION_TIME : lTotalDownloadSize / dbSpeed;
+            double dbTime = dbSpeed == 0 ? DOWNLOAD_TOLERATION_TIME : lRemainingDownloadSize / dbSpeed;
             if (dbTime >= DOWNLOAD_TOLERATION_TIME)
             {
 				NeurosismSystem.StartGame();

@@ -919,15 +919,15 @@ public class UabInfo
     /// <param name="line">Line.</param>
     private void _ParseLine(string line)
     {
-        string[] rows = line.Split(new char[] { '|' });
+        string[] fields = line.Split(new char[] { '|' });
         // Lines with fewer than three fields are skipped. A duplicate name overwrites the earlier
         // entry, and a malformed number throws.
-        if (rows.Length >= 3)
+        if (fields.Length >= 3)
         {
             UabItem uab = new UabItem();
-            uab.Checksum = uint.Parse(rows[0], NumberStyles.HexNumber);
-            uab.IOState = (UabIOState)int.Parse(rows[1]);
-            UabsMap[rows[2]] = uab;
+            uab.Checksum = uint.Parse(fields[0], NumberStyles.HexNumber);
+            uab.IOState = (UabIOState)int.Parse(fields[1]);
+            UabsMap[fields[2]] = uab;
         }
     }
 }

@@ -19,16 +19,16 @@ public class SimpleWaterUpdater : MonoBehaviour
         Vector4 waveSpeed = sharedMaterial.GetVector("WaveSpeed");
         float waveScale = sharedMaterial.GetFloat("_WaveScale");
         // z and w use 0.4 and 0.45 of the scale, so those components move at other rates.
-        Vector4 _waveScale = new Vector4(waveScale, waveScale, waveScale * 0.4f, waveScale * 0.45f);
+        Vector4 waveScale4 = new Vector4(waveScale, waveScale, waveScale * 0.4f, waveScale * 0.45f);
         double t = Time.timeSinceLevelLoad / 20.0;
         // t runs at one twentieth of level time; IEEERemainder keeps each offset within [-0.5,
         // 0.5], so the values stay small as time grows.
-        Vector4 _waveOffset = new Vector4((float)System.Math.IEEERemainder(waveSpeed.x * _waveScale.x * t, 1.0),
-                                          (float)System.Math.IEEERemainder(waveSpeed.y * _waveScale.y * t, 1.0),
-                                          (float)System.Math.IEEERemainder(waveSpeed.z * _waveScale.z * t, 1.0),
-                                          (float)System.Math.IEEERemainder(waveSpeed.w * _waveScale.w * t, 1.0)
-                                          );
-        sharedMaterial.SetVector("_WaveOffset", _waveOffset);
-        sharedMaterial.SetVector("_WaveScale4", _waveScale);
+        Vector4 waveOffset = new Vector4((float)System.Math.IEEERemainder(waveSpeed.x * waveScale4.x * t, 1.0),
+                                         (float)System.Math.IEEERemainder(waveSpeed.y * waveScale4.y * t, 1.0),
+                                         (float)System.Math.IEEERemainder(waveSpeed.z * waveScale4.z * t, 1.0),
+                                         (float)System.Math.IEEERemainder(waveSpeed.w * waveScale4.w * t, 1.0)
+                                         );
+        sharedMaterial.SetVector("_WaveOffset", waveOffset);
+        sharedMaterial.SetVector("_WaveScale4", waveScale4);
 	}
 }
