@@ -10,11 +10,11 @@ public class OneServerInfo
     public string name;
     public int state;
 
-    public OneServerInfo(int p1, string p2, int p3)
+    public OneServerInfo(int id, string name, int state)
     {
-        id = p1;
-        name = p2;
-        state = p3;
+        this.id = id;
+        this.name = name;
+        this.state = state;
     }
 }
 
@@ -27,11 +27,11 @@ public class ConnectionInfo
     {
     }
 
-    public ConnectionInfo(String p1, int p2, int p3)
+    public ConnectionInfo(String host, int port, int state)
     {
-        host = p1;
-        port = p2;
-        state = p3;
+        this.host = host;
+        this.port = port;
+        this.state = state;
     }
 
     public void Set(string host, int port, int state)
@@ -122,8 +122,8 @@ public class SYSServerSystem : Singleton<SYSServerSystem>
                 var id = Convert.ToInt32((double)item["ID"]);
                 var name = item["Name"] as string;
                 var statusItem = Convert.ToInt32((double)item["State"]);
-                // A gateway state of 2 overrides the state of every listed server.
-                if (state == 2)
+                // A gateway under maintenance overrides the state of every listed server.
+                if (state == (int)ESErverStatusType.MAINTAIN)
                 {
                     // 服务器正在维护
                     statusItem = state;
@@ -276,14 +276,14 @@ public class SYSServerSystem : Singleton<SYSServerSystem>
 
     public List<OneServerInfo> GetServerList()
     {
-        List<OneServerInfo> onlineList = new List<OneServerInfo>();
+        List<OneServerInfo> serverList = new List<OneServerInfo>();
 
         foreach (var item in serverInfo.Values)
         {   
-            onlineList.Add(item);
+            serverList.Add(item);
         }
 
-        return onlineList;
+        return serverList;
     }
 
     // 改变服务器状态

@@ -150,8 +150,7 @@ public class UILoginViewNew : MonoBehaviour
 
     void OnDestroy()
     {
-        // Releases by a raw number, which must match the login BGM started in Start.
-        AudioPlayer.Instance().Release(34);
+        AudioPlayer.Instance().Release((int)AUDIO_TYPE.AT_LOGIN_BGM);
 
         MessageHelper.RemoveListener(MessageName.MN_RELOAD_LOGIN_VIEW, Reload);
         MessageHelper.RemoveListener(MessageName.MN_SELECT_SERVER, OnSelectServer);
@@ -239,8 +238,8 @@ public class UILoginViewNew : MonoBehaviour
     }
 
     private CLIENT_INIT_STATE m_nInitState = CLIENT_INIT_STATE.CIS_Start;
-    private float m_iCurProgress = 0;
-    private float m_iTarProgress = 0;
+    private float m_fCurProgress = 0;
+    private float m_fTarProgress = 0;
 
     private bool isCmmOpenDialogShowed = false;
 
@@ -267,16 +266,16 @@ public class UILoginViewNew : MonoBehaviour
                     m_kLabInitInfo.text = GetLocalString("ExtractAssets");
                     break;
                 case CLIENT_INIT_STATE.GetServerInfo:
-                    m_iCurProgress = 0;
-                    m_iTarProgress = 10;
+                    m_fCurProgress = 0;
+                    m_fTarProgress = 10;
                     m_kLabInitInfo.text = GetLocalString("GetServerInfo");
                     break;
                 case CLIENT_INIT_STATE.CheckVersion:  
-                    m_iTarProgress = 20;
+                    m_fTarProgress = 20;
                     m_kLabInitInfo.text = GetLocalString("CheckVersion");
                     break;
                 case CLIENT_INIT_STATE.DownloadUabList:   
-                    m_iTarProgress = 25;
+                    m_fTarProgress = 25;
                     m_kLabInitInfo.text = GetLocalString("DownloadUabList");
                     break;
                 case CLIENT_INIT_STATE.DownloadUab:
@@ -289,7 +288,7 @@ public class UILoginViewNew : MonoBehaviour
                     // GetAnnouncement sets a target of 15, below the CheckVersion target of 20.
                     // Because the bar only moves forward, it holds its place if that state comes
                     // later.
-                    m_iTarProgress = 15;
+                    m_fTarProgress = 15;
                     m_kLabInitInfo.text = GetLocalString("GetAnnouncement");
                     break;
                 case CLIENT_INIT_STATE.InitSystem:
@@ -297,15 +296,15 @@ public class UILoginViewNew : MonoBehaviour
                     break;
                 case CLIENT_INIT_STATE.CIS_Init_Finish:
                     m_kLabInitInfo.text = GetLocalString("InitSystem");
-                    m_iTarProgress = 100;
+                    m_fTarProgress = 100;
                     break;
             }
 
             if (!m_bIsProgressBarShowed)
             {
-                // Relies on the enum order: states above the fourth value, or the finished state,
-                // reveal the bar. Earlier states such as asset extraction show only the text.
-                if ((int)m_nInitState > 3 || m_nInitState == CLIENT_INIT_STATE.CIS_Init_Finish)
+                // Relies on the enum order: states after EnterGame, or the finished state, reveal the
+                // bar. Earlier states show only the text.
+                if (m_nInitState > CLIENT_INIT_STATE.EnterGame || m_nInitState == CLIENT_INIT_STATE.CIS_Init_Finish)
                 {
                     m_bIsProgressBarShowed = true;
                     m_kSliderLoading.gameObject.SetActive(true);
@@ -315,7 +314,7 @@ public class UILoginViewNew : MonoBehaviour
 
         // The announcement opens automatically once, the first time the bar passes 10, which is
         // the GetServerInfo target. Reload clears the flag so it can open again.
-        if (m_iCurProgress > 10 && !m_bIsAutoAnnoucementShowed)
+        if (m_fCurProgress > 10 && !m_bIsAutoAnnoucementShowed)
         {
             m_bIsAutoAnnoucementShowed = true;
 
@@ -384,28 +383,28 @@ public class UILoginViewNew : MonoBehaviour
             {
                 desc = Singleton<GameInit>.Instance().GetDownloadDesc();
                 // 25-70的进度条为下载资源包的进度
-                float temp = 0;
+                float downloadedFraction = 0;
                 // Counts complete is treated as full, so the bar still reaches 70 when
                 // TotalDownloadableSize is zero and the size ratio would divide by zero.
                 if (desc.DownloadedCount == desc.TotalDownloadableCount)
                 {
-                    temp = 1;
+                    downloadedFraction = 1;
                 }
                 else
                 {
-                    temp = (float)desc.CurrentDownloadSize / (float)desc.TotalDownloadableSize;
+                    downloadedFraction = (float)desc.CurrentDownloadSize / (float)desc.TotalDownloadableSize;
                 }
 
                 // Download fills 25 to 70. For example, 40% of the bytes done gives a target of 25
                 // + 45 * 0.4 = 43.
-                m_iTarProgress = 25 + 45 * temp;
-                string unit = string.Empty;
+                m_fTarProgress = 25 + 45 * downloadedFraction;
+                string sizeText = string.Empty;
                 if (desc.TotalDownloadableSize > 0)
                 {
-                    unit = string.Format("{0}K/{1}K", Mathf.FloorToInt(desc.CurrentDownloadSize / 1024.0f), Mathf.FloorToInt(desc.TotalDownloadableSize / 1024.0f));
+                    sizeText = string.Format("{0}K/{1}K", Mathf.FloorToInt(desc.CurrentDownloadSize / 1024.0f), Mathf.FloorToInt(desc.TotalDownloadableSize / 1024.0f));
                 }
                 
-                m_kLabInitInfo.text = GetLocalString("DownloadingUab") + unit;
+                m_kLabInitInfo.text = GetLocalString("DownloadingUab") + sizeText;
             }
             else if (m_nInitState == CLIENT_INIT_STATE.DecompressUab)
             {
@@ -414,12 +413,12 @@ public class UILoginViewNew : MonoBehaviour
             else if (m_nInitState == CLIENT_INIT_STATE.InitSystem)
             {
                 // Lua init fills the last 30 points. InitLuaProcess of 50 gives 70 + 15 = 85.
-                m_iTarProgress = 70 + Game.Instance().InitLuaProcess * 0.3f;
+                m_fTarProgress = 70 + Game.Instance().InitLuaProcess * 0.3f;
             }
 
             if (m_bIsProgressBarShowed)
             {
-                if (m_iCurProgress < m_iTarProgress)
+                if (m_fCurProgress < m_fTarProgress)
                 {
                     // The bar advances at 25 points per second and slows to 10 within 10 points of
                     // the target and to 5 within 5, so it eases into each stage. Once init has
@@ -427,7 +426,7 @@ public class UILoginViewNew : MonoBehaviour
                     float speed = 25;
                     if (m_nInitState != CLIENT_INIT_STATE.CIS_Init_Finish)
                     {
-                        float dis = m_iTarProgress - m_iCurProgress;
+                        float dis = m_fTarProgress - m_fCurProgress;
                         if (dis < 5)
                         {
                             speed = 5;
@@ -438,20 +437,20 @@ public class UILoginViewNew : MonoBehaviour
                         }
                     }
 
-                    m_iCurProgress += Time.smoothDeltaTime * speed;
+                    m_fCurProgress += Time.smoothDeltaTime * speed;
                     // Clamp so a large frame delta cannot overshoot the target, and the check for
                     // 100 below only passes at an exact finish.
-                    if (m_iCurProgress > m_iTarProgress)
+                    if (m_fCurProgress > m_fTarProgress)
                     {
-                        m_iCurProgress = m_iTarProgress;
+                        m_fCurProgress = m_fTarProgress;
                     }
-                    m_kSliderLoading.value = m_iCurProgress / 100f;
+                    m_kSliderLoading.value = m_fCurProgress / 100f;
                 }
 
                 // Finishing needs the bar drawn at 100, not only the state, so the player sees a
                 // full bar before the buttons appear. m_bFinish stops onInitFinish from running
                 // twice.
-                if (m_iCurProgress >= 100 && m_nInitState == CLIENT_INIT_STATE.CIS_Init_Finish && !m_bFinish)
+                if (m_fCurProgress >= 100 && m_nInitState == CLIENT_INIT_STATE.CIS_Init_Finish && !m_bFinish)
                 {
                     onInitFinish();
                 }
@@ -519,10 +518,9 @@ public class UILoginViewNew : MonoBehaviour
             {
                 // CMM未开放
                 var _state = Singleton<SYSServerSystem>.Instance().GetConnectionInfo().state;
-                // Polling happens only while the current connection state is 2, which the login
-                // check treats as maintenance. A state other than 2 from the remote JSON means the
-                // server is open again.
-                if (_state == 2)
+                // Polling happens only while the current connection state is maintenance. Any other
+                // state from the remote JSON means the server is open again.
+                if (_state == (int)ESErverStatusType.MAINTAIN)
                 {
                     using (var hd = new HttpDownloader())
                     {
@@ -533,7 +531,7 @@ public class UILoginViewNew : MonoBehaviour
                         {
                             var root = LitJson.JsonMapper.ToObject(hd.GetDataAsText());
                             var state = (int)root["state"];
-                            if (state != 2)
+                            if (state != (int)ESErverStatusType.MAINTAIN)
                             {
                                 ShowMsgBox(GetLocalString("CmmOpen"), true, GetLocalString("Confirm"), OnClickReloadScene);
                                 ShowAnnoucement(false);
@@ -562,9 +560,9 @@ public class UILoginViewNew : MonoBehaviour
         var _state = Singleton<SYSServerSystem>.Instance().GetConnectionInfo().state;
         // A maintenance state from the connection is handed to ResetServerState with the same
         // value once init completes.
-        if (_state == 2)
+        if (_state == (int)ESErverStatusType.MAINTAIN)
         {
-            Singleton<SYSServerSystem>.Instance().ResetServerState(2);
+            Singleton<SYSServerSystem>.Instance().ResetServerState((int)ESErverStatusType.MAINTAIN);
         }
 
         m_kSliderLoading.gameObject.SetActive(false);
@@ -579,8 +577,8 @@ public class UILoginViewNew : MonoBehaviour
 
         // Any nonzero "hide_user_agreement" value hides the agreement controls and cancels the
         // first-launch popup.
-        int month_num = Singleton<UT_IniConfigSystem>.Instance().GetIntValue("login", "hide_user_agreement", 0);
-        if(month_num != 0)
+        int hideUserAgreement = Singleton<UT_IniConfigSystem>.Instance().GetIntValue("login", "hide_user_agreement", 0);
+        if(hideUserAgreement != 0)
         {
             isShow = false;
             m_bNeedShowUserAgreement = false;
@@ -649,7 +647,7 @@ public class UILoginViewNew : MonoBehaviour
         // 如果被维护
         OneServerInfo selectServer = Singleton<SYSServerSystem>.Instance().GetServerInfo(Singleton<SYSServerSystem>.Instance().SelectServerID);
         // Maintenance blocks login unless connected over LAN.
-        if (selectServer != null && selectServer.state == 2 && !Singleton<SYSServerSystem>.Instance().BeConnectLan)
+        if (selectServer != null && selectServer.state == (int)ESErverStatusType.MAINTAIN && !Singleton<SYSServerSystem>.Instance().BeConnectLan)
         {
             ShowMsgBox(GetLocalString("ServerMantainance"), true, GetLocalString("Confirm"), onClickConfirm);
             return false;
@@ -1030,8 +1028,8 @@ public class UILoginViewNew : MonoBehaviour
         m_bAnnouncement = false;
 
         m_nInitState = CLIENT_INIT_STATE.CIS_Start;
-        m_iCurProgress = 0;
-        m_iTarProgress = 0;
+        m_fCurProgress = 0;
+        m_fTarProgress = 0;
 
         m_bFinish = false;
 
@@ -1082,8 +1080,8 @@ public class UILoginViewNew : MonoBehaviour
 
     void OnPhpResponseErr(int state)
     {
-        // Only code 7 is handled here. Other login failure codes show nothing.
-        if(state == 7)
+        // Only too many accounts is handled here. Other login failure codes show nothing.
+        if(state == (int)SYSLogin.LoginResponseState.STATE_ERR_TOO_MANY_ACCOUNT)
         {
             ShowMsgBox(GetLocalString("LoginFailManyAccount"), true, GetLocalString("Confirm"), HideMsgBox);
         }
