@@ -64,13 +64,13 @@ class CP_SliderCtrl: MonoBehaviour{
 	}
 
 	//设定目标精度
-	public void SetTarget(float targetPrecent, float totalTime, float delayTime)
+	public void SetTarget(float targetPercent, float totalTime, float delayTime)
 	{
 
 		//差距大才滑动
-		if(Mathf.Abs(targetPrecent - cur) / threshold > 1.0f)
+		if(Mathf.Abs(targetPercent - cur) / threshold > 1.0f)
 		{
-			this.target = targetPrecent;
+			this.target = targetPercent;
 
 			if(delay <= 0)
 				this.delay = delayTime;
@@ -89,15 +89,15 @@ class CP_SliderCtrl: MonoBehaviour{
 			// the remaining time instead of snapping.
 			if(delay > 0 || slideLeftTime > 0)
 			{
-				this.target = targetPrecent;
+				this.target = targetPercent;
 				speed = (target - cur) / (slideLeftTime);
 			}
 			else
 			{
-				this.cur = targetPrecent;
-				this.target = targetPrecent;
+				this.cur = targetPercent;
+				this.target = targetPercent;
 
-				comp.fillAmount = targetPrecent;
+				comp.fillAmount = targetPercent;
 			}
 		}
 	}

@@ -30,7 +30,7 @@ public class CP_ZoomInOut : MonoBehaviour
 	{
 		this.mZoomRate = this.m_kZoomOutNormal;
 		
-		this.CaculateScale();
+		this.CalculateScale();
 	}
 	
 	void Update()
@@ -88,7 +88,7 @@ public class CP_ZoomInOut : MonoBehaviour
 				if(this.mZoomRate < this.m_kZoomOutLimit) this.mZoomRate = this.m_kZoomOutLimit;
 				else if(this.mZoomRate > this.m_kZoomInLimit) this.mZoomRate = this.m_kZoomInLimit;
 				
-				this.CaculateScale();
+				this.CalculateScale();
 			}
 		}
 		else
@@ -101,7 +101,7 @@ public class CP_ZoomInOut : MonoBehaviour
 		}
 	}
 	
-	void CaculateScale()
+	void CalculateScale()
 	{
 		// Normalises zoom: with limits 10 and 100, a zoom of 55 gives scale 0.5.
 		this.mScale = (this.mZoomRate - this.m_kZoomOutLimit) / (this.m_kZoomInLimit - this.m_kZoomOutLimit);
@@ -116,6 +116,6 @@ public class CP_ZoomInOut : MonoBehaviour
 	{
 		// Resets to the zoom-out limit, giving scale 0.
 		this.mZoomRate = this.m_kZoomOutLimit;
-		this.CaculateScale();
+		this.CalculateScale();
 	}
 }

@@ -234,7 +234,7 @@ public class Character : MonoBehaviour {
 		{
 			int iIndex = 0;
 			int iCurId = 0;
-			int iNexId = 0;
+			int iNextId = 0;
 			_distance = 0;
 
 			CrossServerBattle.Path pPath = null;
@@ -242,14 +242,14 @@ public class Character : MonoBehaviour {
 			while (iIndex < (iTargetCount - 1))
 			{
 				iCurId = _pCharacter._arTarget[iIndex];
-				iNexId = _pCharacter._arTarget[++iIndex];
-				pPath = CrossServerBattle.PathManager.Instance().GetPath(iCurId, iNexId);
+				iNextId = _pCharacter._arTarget[++iIndex];
+				pPath = CrossServerBattle.PathManager.Instance().GetPath(iCurId, iNextId);
 				// Missing paths add no distance and are skipped, so the marcher jumps straight to
 				// the next leg.
 				_distance += pPath != null ? pPath.GetLength() : 0;
                 if (pPath == null)
 				{
-					Debug.LogError("Path Not Found SrcId:" + iCurId + " TarId:" + iNexId);
+					Debug.LogError("Path Not Found SrcId:" + iCurId + " TarId:" + iNextId);
 					continue;
 				}
 				_arPath.Enqueue(pPath);

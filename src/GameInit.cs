@@ -104,7 +104,7 @@ public class GameInit : Singleton<GameInit>
     DownloadDesc _downloadDesc;
     bool _isAssetExtracted = false;
     float _beforeExecuteTime = Time.time;
-    readonly float TEST_NETWORK_SPPED_TIME = 2.0f;
+    readonly float TEST_NETWORK_SPEED_TIME = 2.0f;
     readonly float DOWNLOAD_TOLERATION_TIME = 20.0f;
 
 	int InitCount = 1;
@@ -421,11 +421,11 @@ public class GameInit : Singleton<GameInit>
         long lDownloadSize = _downloadDesc.CurrentDownloadSize;
         long lRemainingDownloadSize = _downloadDesc.TotalDownloadableSize - _downloadDesc.CurrentDownloadSize;
 
-        yield return new WaitForSeconds(TEST_NETWORK_SPPED_TIME);
+        yield return new WaitForSeconds(TEST_NETWORK_SPEED_TIME);
 
         if (State == CLIENT_INIT_STATE.DownloadUab && lRemainingDownloadSize > 0)
         {
-            double dbSpeed = ((double)_hotBytesUpdater.CurrentDownloadSize - lDownloadSize) / TEST_NETWORK_SPPED_TIME;
+            double dbSpeed = ((double)_hotBytesUpdater.CurrentDownloadSize - lDownloadSize) / TEST_NETWORK_SPEED_TIME;
             // Zero speed counts as exactly the tolerance, so a stalled download always triggers.
             double dbTime = dbSpeed == 0 ? DOWNLOAD_TOLERATION_TIME : lRemainingDownloadSize / dbSpeed;
             if (dbTime >= DOWNLOAD_TOLERATION_TIME)

@@ -12,8 +12,8 @@ public class NativeOs
     private static void _CallAndroidApi(string apiName, params object[] args)
     {
 #if UNITY_ANDROID && !UNITY_EDITOR
-        using (AndroidJavaObject natrualObj = new AndroidJavaObject(UTILS_JAVA_CLASS)) {
-            natrualObj.Call (apiName, args);
+        using (AndroidJavaObject javaObj = new AndroidJavaObject(UTILS_JAVA_CLASS)) {
+            javaObj.Call (apiName, args);
         }
 #endif
     }
@@ -21,8 +21,8 @@ public class NativeOs
     private static bool _CallAndroidApiReturnBool(string apiName, params object[] args)
     {
 #if UNITY_ANDROID && !UNITY_EDITOR
-        using (AndroidJavaObject natrualObj = new AndroidJavaObject(UTILS_JAVA_CLASS)) {
-            return natrualObj.Call<bool> (apiName, args);
+        using (AndroidJavaObject javaObj = new AndroidJavaObject(UTILS_JAVA_CLASS)) {
+            return javaObj.Call<bool> (apiName, args);
         }
 #else
         return false;
@@ -32,8 +32,8 @@ public class NativeOs
     private static int _CallAndroidApiReturnInt(string apiName, params object[] args)
     {
 #if UNITY_ANDROID && !UNITY_EDITOR
-        using (AndroidJavaObject natrualObj = new AndroidJavaObject(UTILS_JAVA_CLASS)) {
-            return natrualObj.Call<int> (apiName, args);
+        using (AndroidJavaObject javaObj = new AndroidJavaObject(UTILS_JAVA_CLASS)) {
+            return javaObj.Call<int> (apiName, args);
         }
 #else
         return 0;

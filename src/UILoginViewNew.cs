@@ -187,7 +187,7 @@ public class UILoginViewNew : MonoBehaviour
         }
         else
         {
-            _UpdateProccess();
+            _UpdateProcess();
         }
 
         // Escape closes the topmost known window in a fixed order: announcement, then server list,
@@ -245,7 +245,7 @@ public class UILoginViewNew : MonoBehaviour
 
     private bool m_bIsAutoAnnoucementShowed = false;
 
-    void _UpdateProccess()
+    void _UpdateProcess()
     {
         // While a message box is up, state tracking, prompts and the bar are all frozen. Every
         // confirm handler must call HideMsgBox or init display never resumes.
@@ -330,11 +330,11 @@ public class UILoginViewNew : MonoBehaviour
             // Bytes still to fetch. The prompt shows megabytes once the remaining kilobytes exceed
             // 1024: 3,145,728 bytes is 3072K, which displays as "3.0M", while 512,000 bytes
             // displays as "500.0K".
-            var totalNeetToDownload = Singleton<GameInit>.Instance().GetDownloadDesc().TotalDownloadableSize - Singleton<GameInit>.Instance().GetDownloadDesc().CurrentDownloadSize;
-            string size_mark = totalNeetToDownload * 1.0 / 1024 > 1024 ? "M" : "K";
+            var totalNeedToDownload = Singleton<GameInit>.Instance().GetDownloadDesc().TotalDownloadableSize - Singleton<GameInit>.Instance().GetDownloadDesc().CurrentDownloadSize;
+            string size_mark = totalNeedToDownload * 1.0 / 1024 > 1024 ? "M" : "K";
             // Uses the same threshold as the unit choice above, so the number and its suffix
             // always agree.
-            double total_size = totalNeetToDownload * 1.0 / 1024 > 1024 ? totalNeetToDownload * 1.0 / 1024 / 1024 : totalNeetToDownload * 1.0 / 1024;
+            double total_size = totalNeedToDownload * 1.0 / 1024 > 1024 ? totalNeedToDownload * 1.0 / 1024 / 1024 : totalNeedToDownload * 1.0 / 1024;
 
             ShowMsgBox(string.Format(GetLocalString("NeedUpdateUab"), string.Format("{0:N1}{1}", total_size, size_mark)), true, GetLocalString("Confirm"), onClickConfirmToDownload);
         }
