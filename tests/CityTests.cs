@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Issues 7 and 8: marching characters, Lua cities, scene touches and scene kinds.
+// Marching characters, Lua cities, scene touches and scene kinds.
 public class CityTests
 {
     // The battle script's side: it drives CharacterManager through luanet and records what it is told.

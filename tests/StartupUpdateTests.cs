@@ -8,7 +8,7 @@ using Ionic.Zip;
 using UnityEngine;
 using Xunit;
 
-// Hot update (job 2) and the version check (job 1) against the servers' stand-in.
+// Hot update and the version check against the servers' stand-in.
 public class StartupUpdateTests : IDisposable
 {
     // One folder for the whole run: HotBytesUpdater.UAB_ROOT_PATH is fixed at first use.
